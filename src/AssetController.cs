@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections.Generic;
 
 using MiniJSON;
-using VectorExtensions;
 
 [DisallowMultipleComponent]
 public class AssetController : Singleton<AssetController>, ICreateModel, ISetFromConfig

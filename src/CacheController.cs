@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.IO;
-using SimpleJSON;
 
 [DisallowMultipleComponent]
 public class CacheController : Singleton<CacheController>

@@ -9,7 +9,7 @@ public class DiscoverSceneLoader : MonoBehaviour
     // Use this for initialization
     private void Start ()
     {
-	
+		StartCoroutine(ViewLoaderRoutine());
 	}
 	
     private IEnumerator ViewLoaderRoutine()

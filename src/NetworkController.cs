@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using SimpleJSON;
 
 [DisallowMultipleComponent]
 public class NetworkController : Singleton<NetworkController>

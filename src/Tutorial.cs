@@ -226,6 +226,7 @@ public class Tutorial : StateMachine, ISetFromConfig
 
     private void OnModelReady(GameObject currentObject)
     {
+        currentModel = currentObject.transform;
         uiObject.SetActive(true);
         // Unsubscribing keeps a later model from restarting the tutorial.
         model.OnModelReady -= OnModelReady;

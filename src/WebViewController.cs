@@ -70,6 +70,7 @@ public class WebViewController : Singleton<WebViewController>, IWebViewControl
 				webView.SetShowSpinnerWhenLoading (false);
 				webView.OnReceivedMessage += OnReceivedMessage;
 				webView.OnEvalJavaScriptFinished += OnEvalJavaScriptFinished; // for bridge commands (web -> app) in js injection
+				webView.OnLoadBegin += OnLoadBegin;
 			} else {
 				Debug.Log("ViewController:OpenWebView() - Can't open webview!");
 				return;
@@ -126,6 +127,7 @@ public class WebViewController : Singleton<WebViewController>, IWebViewControl
 			// Handlers are removed before Destroy so no callback reaches a destroyed component.
 			webView.OnReceivedMessage -= OnReceivedMessage;
 			webView.OnEvalJavaScriptFinished -= OnEvalJavaScriptFinished; // for bridge commands (web -> app) in js injection
+			webView.OnLoadBegin -= OnLoadBegin;
 			Destroy (webView);
 		}
 		currentWebViewState = WebViewState.Closed;

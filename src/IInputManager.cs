@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IInputManager
+{
+	DeviceOrientation CurrentDeviceOrientation { get; }
+	void RegisterEvent(ITouchInputEventHandler listener);
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IScreenshot
+{
+	void SaveScreenshot();
+	string GetScreenshotByteArrayPath();
+	void ClearScreenshotFromMemory();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ITrackingEventListener
+{
+	void RegisterTrackingEvent(ITrackingEvent handler);
+}

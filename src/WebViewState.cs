@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum WebViewState
+{
+	Closed,
+	Opening,
+	Open
+}
