@@ -1,0 +1,94 @@
+// Test helper: starts the app as the device does (fresh install, the example's host part) against the content
+// server stand-in, which always listens on the one loopback port that the default proxy points at.
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Device
+{
+	public const string ConfigFolder = "v2/live/Viewer/1.0/";
+	public static readonly int Port = FreePort();
+
+	static Device()
+	{
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Port);
+	}
+
+	static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	// Serves stubs/content, or the given root; dispose to stop.
+	public static IDisposable Serve(string root = null)
+	{
+		WebApplication app = ContentServerApp.Start(Port, root ?? ContentServerApp.DefaultContentRoot);
+		return new Stopper(() => ContentServerApp.Stop(app));
+	}
+
+	// A temporary copy of stubs/content.
+	public static string CopyContent()
+	{
+		string root = Directory.CreateTempSubdirectory("viewer-content-").FullName;
+		foreach (string file in Directory.GetFiles(ContentServerApp.DefaultContentRoot, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(root, Path.GetRelativePath(ContentServerApp.DefaultContentRoot, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		return root;
+	}
+
+	public static JsonObject ReadConfig(string root = null, string file = "config.json.gz")
+	{
+		using var gz = new GZipStream(File.OpenRead(Path.Combine(root ?? ContentServerApp.DefaultContentRoot, ConfigFolder, file)), CompressionMode.Decompress);
+		return (JsonObject)JsonNode.Parse(gz);
+	}
+
+	public static void WriteConfig(string root, string file, JsonObject config)
+	{
+		using var gz = new GZipStream(File.Create(Path.Combine(root, ConfigFolder, file)), CompressionLevel.Optimal);
+		gz.Write(System.Text.Encoding.UTF8.GetBytes(config.ToJsonString()));
+	}
+
+	// A fresh install started: new persistent data folder, engine and device reset, launch params set, SDInitial loaded.
+	public static string Launch(string launchParams = null)
+	{
+		string data = Directory.CreateTempSubdirectory("viewer-data-").FullName;
+		EngineHost.PersistentDataPath = data;
+		EngineHost.Reset();
+		TrackerManager.ResetDevice();
+		EtceteraAndroid.Alerts.Clear();
+		if (launchParams != null)
+		{
+			PlayerPrefs.SetString("launchParams", launchParams);
+		}
+		AppHost.Start(data);
+		return data;
+	}
+
+	public static bool RunUntilScene(string scene, int maxFrames = 300)
+	{
+		return EngineHost.RunUntil(() => Application.loadedLevelName == scene, maxFrames);
+	}
+
+	sealed class Stopper : IDisposable
+	{
+		readonly Action stop;
+		public Stopper(Action stop) { this.stop = stop; }
+		public void Dispose() { stop(); }
+	}
+}
