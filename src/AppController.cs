@@ -168,9 +168,9 @@ public class AppController : Singleton<AppController>,  ISetFromConfig
 		
 		Debug.Log("loading " + Application.loadedLevelName);
 		
-		// Leaves the current scene alone when the AR or initial scene is already loaded; otherwise
-		// turns off scan mode and loads AR.
-		if (Application.loadedLevelName != ARSceneName && Application.loadedLevelName != InitialSceneName) 
+		// Leaves the current scene alone when the AR scene is already loaded; otherwise turns off
+		// scan mode and loads AR.
+		if (Application.loadedLevelName != ARSceneName) 
 		{
 			scanMode = false;
 			LoadScene(ARSceneName);

@@ -92,3 +92,18 @@ public static class Device
 		public void Dispose() { stop(); }
 	}
 }
+
+// Starts the app installed in data (a later run keeps that persistent data folder, its files and PlayerPrefs);
+// prefs, if given, sets PlayerPrefs before the start, as the device's plug-ins do.
+public static class Relaunch
+{
+	public static void Start(string data, Action prefs = null)
+	{
+		EngineHost.PersistentDataPath = data;
+		prefs?.Invoke();
+		EngineHost.Reset();
+		TrackerManager.ResetDevice();
+		EtceteraAndroid.Alerts.Clear();
+		AppHost.Start(data);
+	}
+}
