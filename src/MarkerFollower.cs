@@ -41,8 +41,9 @@ public class MarkerFollower : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The product's own transform setting (ar.scale) is already AssetController's base scale, so
-	/// the container is placed on the marker at that scale at once.
+	/// The product's own transform settings are read by AssetController (ar.scale is the base scale,
+	/// ar.useVerticalMovement stands the ground plane up), so the container is only placed on the
+	/// marker at that scale at once.
 	/// </summary>
 	public void SetBackendTransform(Dictionary<string, object> product)
 	{
