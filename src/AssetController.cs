@@ -1018,8 +1018,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 			// (mesh 0, material 0) is ready, or swatches are not shown at all.
 			StartCoroutine(LoadVisualProductColorSwatches());
 
-			// Nothing ends this wait on a download error, unlike the texture wait above.
-			while(!currentVisualProduct.swatchesInitLoaded)
+			// Ends on a download error too, like the texture wait above: the swatch loader quits on it.
+			while(!currentVisualProduct.swatchesInitLoaded && downloadError == string.Empty)
 			{
 				yield return null;
 			}
@@ -1399,8 +1399,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 							Singleton<CacheController>.Instance.SaveBytesToDisk(www.bytes, url, isVideo, isVideo);
 						};
 
-						// Live materials also fetch specular maps, and the lit variant only when
-						// the product has lights.
+						// Live materials also fetch specular maps, the lit variant only when the
+						// product has lights, and normal maps.
 						if(textureType == "LIVEMATERIAL")//7th of jan  reduce texture loading in case of live material
 						{
 							string specularURL = GetTextureURLByResolution(currentVisualProduct.specularTextures, i, textureIndex, 1);
@@ -1416,6 +1416,12 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 								{
 									yield return StartCoroutine(DownloadTextures(specularURL, forceDownload, saveAction));
 								}
+							}
+
+							string normalURL = GetTextureURLByResolution(currentVisualProduct.normalTextures, i, textureIndex, 1);
+							if(normalURL.Length > 2)
+							{
+								yield return StartCoroutine(DownloadTextures(normalURL, forceDownload, saveAction));
 							}
 						}
 						
