@@ -1399,14 +1399,20 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 							Singleton<CacheController>.Instance.SaveBytesToDisk(www.bytes, url, isVideo, isVideo);
 						};
 
-						// Live materials also fetch specular maps, and the lit variant only when
-						// the product has lights.
+						// Live materials also fetch specular and normal maps, and the lit specular
+						// variant only when the product has lights.
 						if(textureType == "LIVEMATERIAL")//7th of jan  reduce texture loading in case of live material
 						{
 							string specularURL = GetTextureURLByResolution(currentVisualProduct.specularTextures, i, textureIndex, 1);
 							if(specularURL.Length > 2)
 							{
 								yield return StartCoroutine(DownloadTextures(specularURL, forceDownload, saveAction));
+							}
+
+							string normalURL = GetTextureURLByResolution(currentVisualProduct.normalTextures, i, textureIndex, 1);
+							if(normalURL.Length > 2)
+							{
+								yield return StartCoroutine(DownloadTextures(normalURL, forceDownload, saveAction));
 							}
 
 							if(currentVisualProduct.hasLights)

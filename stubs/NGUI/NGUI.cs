@@ -44,3 +44,15 @@ public class UISlider : MonoBehaviour
 
 	public float value { get { return rawValue; } set { rawValue = Mathf.Clamp01(value); } }
 }
+
+// NGUI's button message: on click, sends functionName to target with the button as the argument.
+public class UIButtonMessage : MonoBehaviour
+{
+	public GameObject target;
+	public string functionName;
+
+	void OnClick()
+	{
+		target.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+	}
+}
