@@ -1,7 +1,6 @@
 // Jobs 9, 10, 11 and 16: photo and share, info and dimensions, buy now and browse, scene navigation.
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -13,23 +12,13 @@ public class ActionTests
 	// Start screen -> catalogue -> the page's visualizeProduct -> AR; marker01 found and the product shown.
 	static void ProductOnMarker(string id = "p1001", string launchParams = null)
 	{
-		Device.Launch(launchParams);
 		EtceteraAndroid.ShownWebViews.Clear();
-		Assert.True(Device.RunUntilScene("SDStartScene"));
-		AppHost.Click("UIRoot/ContentPanel/Start/CatalogueButton");
-		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-		UniWebView page = GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>();
-		page.SendPageMessage("webviewopened");
-		page.AnswerScript("{\"action\":\"visualizeProduct\",\"product\":{\"id\":\"" + id + "\"}}");
+		Device.FromStart("CatalogueButton", "SDDiscoverScene", launchParams);
+		Device.PageAnswers(Device.Visualize(id));
 		Assert.True(Device.RunUntilScene("SDARScene"));
 		EngineHost.RunFrames(10);
-		Marker().ReportStatus(TrackableBehaviour.Status.TRACKED);
+		Device.Marker(TrackableBehaviour.Status.TRACKED);
 		Assert.True(EngineHost.RunUntil(() => Shown(Product + "TakePhoto") && Shown(Info), 300));
-	}
-
-	static ImageTargetBehaviour Marker()
-	{
-		return GameObject.Find("marker01").GetComponent<ImageTargetBehaviour>();
 	}
 
 	static bool Shown(string path)
@@ -41,18 +30,6 @@ public class ActionTests
 	{
 		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
-
-	// A launch with the served config changed as given.
-	static string Config(System.Action<JsonObject> change)
-	{
-		string root = Device.CopyContent();
-		JsonObject config = Device.ReadConfig(root);
-		change((JsonObject)config["features"]);
-		Device.WriteConfig(root, "config-x.json.gz", config);
-		return root;
-	}
-
-	const string ConfigX = "configURL=http://content.example/" + Device.ConfigFolder + "config-x.json.gz";
 
 	[Fact]
 	public void PhotoIsTakenShownClosedAndShared()
@@ -141,7 +118,7 @@ public class ActionTests
 
 			AssetController.Instance.ToggleDimensionsOverlay();
 			Assert.True(Shown("width"));
-			Marker().ReportStatus(TrackableBehaviour.Status.NOT_FOUND);
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 			EngineHost.RunFrame();
 			Assert.False(Shown("width") || Shown("height") || Shown("depth"));
 			Assert.False(AppController.Instance.isProductDetailInfoVisible);
@@ -165,7 +142,7 @@ public class ActionTests
 			// Nothing in the first commit shows the browse button: SetButtonVisibility is how the code offers it.
 			ViewController.Instance.actionsCtrl.SetButtonVisibility(SDGUIAction.ToggleBrowse, true);
 			AppHost.Click(Product + "ToggleBrowse");
-			UniWebView web = GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>();
+			UniWebView web = Device.Page();
 			Assert.Equal("http://content.example//Browse/", web.url);
 			Assert.True(web.IsShown);
 		}
@@ -174,10 +151,11 @@ public class ActionTests
 	[Fact]
 	public void ProductURLChangesTheBuyButtonAndHiddenBrowseStaysHidden()
 	{
-		string root = Config(f => f["hideBrowseButton"] = true);
+		string root = Device.CopyContent();
+		string launch = Device.Config(root, "config-x", c => c["features"]["hideBrowseButton"] = true);
 		using (Device.Serve(root))
 		{
-			ProductOnMarker("p1002", ConfigX);
+			ProductOnMarker("p1002", launch);
 			Assert.True(ViewController.Instance.buyNowIsProductURL);
 			Assert.Equal("open_website", GameObject.Find(Product + "AddToCart").GetComponent<UISprite>().spriteName);
 			AppHost.Click(Info);
@@ -194,10 +172,7 @@ public class ActionTests
 	{
 		using (Device.Serve())
 		{
-			Device.Launch();
-			Assert.True(Device.RunUntilScene("SDStartScene"));
-			AppHost.Click("UIRoot/ContentPanel/Start/ScanButton");
-			Assert.True(Device.RunUntilScene("SDARScene"));
+			Device.FromStart("ScanButton", "SDARScene");
 			Assert.Equal(SceneType.AR, AppController.Instance.CurrentSceneType);
 			Assert.True(EngineHost.RunUntil(() => !Shown("UIRoot/ContentPanel/AR/LoadingScreen"), 60));
 			float x = GameObject.Find("UIRoot/ContentPanel").transform.Find("AR/LoadingScreen").localPosition.x;
@@ -221,13 +196,11 @@ public class ActionTests
 	[Fact]
 	public void WithoutMenuTheBackButtonGoesToStartAtOnceWithoutSliding()
 	{
-		string root = Config(f => { f["hasProductMenu"] = false; f["useSlidingLoadingScreen"] = false; });
+		string root = Device.CopyContent();
+		string launch = Device.Config(root, "config-x", c => { c["features"]["hasProductMenu"] = false; c["features"]["useSlidingLoadingScreen"] = false; });
 		using (Device.Serve(root))
 		{
-			Device.Launch(ConfigX);
-			Assert.True(Device.RunUntilScene("SDStartScene"));
-			AppHost.Click("UIRoot/ContentPanel/Start/ScanButton");
-			Assert.True(Device.RunUntilScene("SDARScene"));
+			Device.FromStart("ScanButton", "SDARScene", launch);
 			Assert.False(Shown("UIRoot/ContentPanel/AR/LoadingScreen"));
 			AppHost.Click(Back);
 			Assert.True(Device.RunUntilScene("SDStartScene", 3));

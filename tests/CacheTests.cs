@@ -14,16 +14,13 @@ public class CacheTests
 	public void SecondRunWithTheServerStoppedStartsFromTheCachedConfig()
 	{
 		string root = Device.CopyContent();
-		JsonObject config = Device.ReadConfig(root);
-		config["action"] = "menu";
-		config["features"]["useOfflineMode"] = true;
-		Device.WriteConfig(root, "config.json.gz", config);
+		Device.Config(root, "config", c => { c["action"] = "menu"; c["features"]["useOfflineMode"] = true; });
 		string data;
 		using (Device.Serve(root))
 		{
 			data = Device.Launch();
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-			Assert.True(JsonNode.DeepEquals(config, JsonNode.Parse(File.ReadAllText(Cache(data, "config")))));
+			Assert.True(JsonNode.DeepEquals(Device.ReadConfig(root), JsonNode.Parse(File.ReadAllText(Cache(data, "config")))));
 			Assert.Equal("config#", File.ReadAllText(Cache(data, "cacheList")));
 			Assert.Equal(1, PlayerPrefs.GetInt("UseOfflineMode"));
 			Assert.Equal(File.GetLastWriteTimeUtc(Path.Combine(root, Device.ConfigFolder, "config.json.gz")).ToString("R"),
@@ -33,7 +30,7 @@ public class CacheTests
 		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
 		Assert.DoesNotContain("Status: 200", EngineHost.Log);
 		Assert.True(AppController.Instance.UseOfflineMode);
-		Assert.Equal(CacheController.cachePath + "/index", GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>().url);
+		Assert.Equal(CacheController.cachePath + "/index", Device.Page().url);
 	}
 
 	[Fact]

@@ -8,31 +8,20 @@ public class CatalogueTests
 {
 	const string CatalogueButton = "UIRoot/ContentPanel/Start/CatalogueButton";
 
-	static UniWebView WebView() { return GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>(); }
-
-	static string OpenCatalogue(string launchParams = null)
-	{
-		string data = Device.Launch(launchParams);
-		Assert.True(Device.RunUntilScene("SDStartScene"));
-		AppHost.Click(CatalogueButton);
-		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-		return data;
-	}
-
 	[Fact]
 	public void CatalogueOpensTheIndexAndVisualizeProductOpensAR()
 	{
 		using (Device.Serve())
 		{
-			OpenCatalogue();
-			UniWebView page = WebView();
+			Device.FromStart("CatalogueButton", "SDDiscoverScene");
+			UniWebView page = Device.Page();
 			Assert.Equal("http://content.example/layout/index.html", page.url);
 			Assert.True(page.IsShown);
 			page.SendPageMessage("webviewopened");
 			Assert.Equal(WebViewState.Open, WebViewController.Instance.currentWebViewState);
 			page.SendPageMessage("fetch_queue_message");
 			Assert.Equal(new[] { "window.WebViewJsBridge._inapp()", "window.WebViewJsBridge._fetchQueue()" }, page.Scripts);
-			page.AnswerScript("{\"action\":\"visualizeProduct\",\"product\":{\"id\":\"p1001\"}}");
+			page.AnswerScript(Device.Visualize("p1001"));
 			Assert.False(page.IsShown);
 			Assert.True(Device.RunUntilScene("SDARScene"));
 			Assert.True(EngineHost.RunUntil(() => AssetController.Instance.CurrentProduct != null, 60));
@@ -46,27 +35,26 @@ public class CatalogueTests
 	{
 		using (Device.Serve())
 		{
-			OpenCatalogue("dataURL=http://content.example/my shop/index.html");
-			Assert.Equal("http://content.example/my%20shop/index.html", WebView().url);
+			Device.FromStart("CatalogueButton", "SDDiscoverScene", "dataURL=http://content.example/my shop/index.html");
+			Assert.Equal("http://content.example/my%20shop/index.html", Device.Page().url);
 
-			WebView().BeginPageLoad("http://content.example/my%20shop/lamps.html");
-			WebView().SendPageMessage("close");
+			Device.Page().BeginPageLoad("http://content.example/my%20shop/lamps.html");
+			Device.Page().SendPageMessage("close");
 			Assert.Equal(WebViewState.Closed, WebViewController.Instance.currentWebViewState);
 			EngineHost.RunFrame();
-			Assert.Null(WebView());
+			Assert.Null(Device.Page());
 			AppHost.Click("UIRoot/ContentPanel/Discover/StartButton");
 			Assert.True(Device.RunUntilScene("SDStartScene"));
 			AppHost.Click(CatalogueButton);
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-			Assert.Equal("http://content.example/my%20shop/lamps.html", WebView().url);
+			Assert.Equal("http://content.example/my%20shop/lamps.html", Device.Page().url);
 
 			// visualizeProduct's parentMenu is the saved state, opened as the fragment on return.
-			WebView().SendPageMessage("webviewopened");
-			WebView().AnswerScript("{\"action\":\"visualizeProduct\",\"parentMenu\":\"lamps\"}");
+			Device.PageAnswers("{\"action\":\"visualizeProduct\",\"parentMenu\":\"lamps\"}");
 			Assert.True(Device.RunUntilScene("SDARScene"));
 			ViewController.Instance.ActivateAction(SDGUIAction.GoToMenuScene);
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-			Assert.Equal("http://content.example/my%20shop/index.html#lamps", WebView().url);
+			Assert.Equal("http://content.example/my%20shop/index.html#lamps", Device.Page().url);
 		}
 	}
 
@@ -75,9 +63,8 @@ public class CatalogueTests
 	{
 		using (Device.Serve())
 		{
-			string data = OpenCatalogue();
-			WebView().SendPageMessage("webviewopened");
-			WebView().AnswerScript("[{\"action\":\"openExternalWeb\",\"url\":\"http://shop.example/a\"},"
+			string data = Device.FromStart("CatalogueButton", "SDDiscoverScene");
+			Device.PageAnswers("[{\"action\":\"openExternalWeb\",\"url\":\"http://shop.example/a\"},"
 				+ "{\"action\":\"openNativeWeb\",\"url\":\"http://shop.example/b\"},{\"action\":\"share\",\"message\":\"hi\"},"
 				+ "{\"action\":\"saveFile\",\"filename\":\"brand.json\",\"content\":{\"currentBrandID\":\"b7\"}},"
 				+ "{\"action\":\"saveFile\",\"filename\":\"../brand.json\",\"content\":{\"currentBrandID\":\"b8\"}}]");
@@ -89,7 +76,7 @@ public class CatalogueTests
 			Assert.Contains("Invalid filename in callback dictionary", EngineHost.Log);
 			Assert.Equal("b7", AppController.Instance.brandID);
 
-			WebView().AnswerScript("{\"action\":\"jalrovexScan\"}");
+			Device.Page().AnswerScript("{\"action\":\"jalrovexScan\"}");
 			Assert.True(Device.RunUntilScene("SDARScene"));
 			Assert.True(AppController.Instance.scanMode && AppController.Instance.useCloudReco);
 			Assert.Null(GameObject.Find("UserDefinedTarget"));

@@ -85,6 +85,60 @@ public static class Device
 		return EngineHost.RunUntil(() => Application.loadedLevelName == scene, maxFrames);
 	}
 
+	// A fresh start, then the start screen's button (CatalogueButton, ScanButton) clicked and its scene open.
+	public static string FromStart(string button, string scene, string launchParams = null)
+	{
+		string data = Launch(launchParams);
+		Assert.True(RunUntilScene("SDStartScene"));
+		AppHost.Click("UIRoot/ContentPanel/Start/" + button);
+		Assert.True(RunUntilScene(scene));
+		return data;
+	}
+
+	// On the start screen, a web-to-app link read on resume chooses the product; the AR scene opens.
+	public static void ChooseByLink(string id)
+	{
+		Assert.True(RunUntilScene("SDStartScene"));
+		PlayerPrefs.SetString("url", "viewer://open?jalrovexid=" + id);
+		EngineHost.PauseApplication(true);
+		EngineHost.PauseApplication(false);
+		Assert.True(RunUntilScene("SDARScene"));
+	}
+
+	// The host reports a marker (marker01 of the local dataset unless named) found or lost.
+	public static void Marker(TrackableBehaviour.Status status, string name = "marker01")
+	{
+		GameObject.Find(name).GetComponent<ImageTargetBehaviour>().ReportStatus(status);
+	}
+
+	// A config variant: the config in root, changed, written as name.json.gz; gives the launch param that picks it.
+	public static string Config(string root, string name, Action<JsonObject> change)
+	{
+		JsonObject config = ReadConfig(root);
+		change(config);
+		WriteConfig(root, name + ".json.gz", config);
+		return "configURL=http://content.example/" + ConfigFolder + name + ".json.gz";
+	}
+
+	// The catalogue page (the controller's web view).
+	public static UniWebView Page()
+	{
+		return GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>();
+	}
+
+	// The catalogue page says it is open, fetches its bridge queue and answers.
+	public static void PageAnswers(string answer)
+	{
+		Page().SendPageMessage("webviewopened");
+		Page().SendPageMessage("fetch_queue_message");
+		Page().AnswerScript(answer);
+	}
+
+	public static string Visualize(string id)
+	{
+		return "{\"action\":\"visualizeProduct\",\"product\":{\"id\":\"" + id + "\"}}";
+	}
+
 	sealed class Stopper : IDisposable
 	{
 		readonly Action stop;

@@ -149,14 +149,10 @@ public class EditorTests
 	static Material ProductOnMarker(string id = "p1002")
 	{
 		Device.Launch();
-		Assert.True(Device.RunUntilScene("SDStartScene"));
-		PlayerPrefs.SetString("url", "viewer://open?jalrovexid=" + id);
-		EngineHost.PauseApplication(true);
-		EngineHost.PauseApplication(false);
-		Assert.True(Device.RunUntilScene("SDARScene"));
+		Device.ChooseByLink(id);
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("marker01") != null, 100));
 		EngineHost.RunFrame();
-		GameObject.Find("marker01").GetComponent<ImageTargetBehaviour>().ReportStatus(TrackableBehaviour.Status.TRACKED);
+		Device.Marker(TrackableBehaviour.Status.TRACKED);
 		Assert.True(EngineHost.RunUntil(() => EngineHost.Log.Any(l => l.StartsWith("Analytics event: ProductLoadedInARView")), 300));
 		return AppController.Instance.CurrentVisualProduct.instancedRenderers[0].material;
 	}

@@ -11,10 +11,8 @@ public class ProductTests
 	{
 		Device.Launch();
 		Assert.True(Device.RunUntilScene("SDStartScene"));
-		Screen.dpi = dpi;
-		PlayerPrefs.SetString("url", "app://open?jalrovexid=" + id);
-		EngineHost.PauseApplication(false);
-		Assert.True(Device.RunUntilScene("SDARScene"));
+		Screen.dpi = dpi;   // after the start screen's layout
+		Device.ChooseByLink(id);
 		Assert.True(EngineHost.RunUntil(() => AppController.Instance.CurrentProductData != null, 100));
 		EngineHost.RunFrames(3);
 	}
@@ -22,15 +20,10 @@ public class ProductTests
 	// The marker found; true once the model is on it and its materials are set.
 	static bool FindMarker(int frames = 300)
 	{
-		Marker(TrackableBehaviour.Status.TRACKED);
+		Device.Marker(TrackableBehaviour.Status.TRACKED);
 		bool built = EngineHost.RunUntil(() => AppController.Instance.VisualProductObject != null, frames);
 		EngineHost.RunFrames(5);
 		return built;
-	}
-
-	static void Marker(TrackableBehaviour.Status status)
-	{
-		GameObject.Find("marker01").GetComponent<ImageTargetBehaviour>().ReportStatus(status);
 	}
 
 	// An object under UIRoot, found also when inactive.
@@ -52,7 +45,7 @@ public class ProductTests
 			AssetController.Instance.OnModelReady += model => ready = model;
 			UISprite fill = Ui("ContentPanel/AR/Loading/HorizontalFill").GetComponent<UISprite>();
 			float maxFill = 0;
-			Marker(TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED);
 			Assert.True(EngineHost.RunUntil(() => (maxFill = Mathf.Max(maxFill, fill.fillAmount)) >= 0 && ready != null, 300));
 			EngineHost.RunFrames(5);
 			Assert.InRange(maxFill, 0.001f, 1f);
@@ -81,7 +74,7 @@ public class ProductTests
 				Assert.True(Ui("ActionsPanel/AR/ActionButtons/Product/" + button).activeSelf, button);
 			}
 
-			Marker(TrackableBehaviour.Status.NOT_FOUND);
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 			EngineHost.RunFrames(40);
 			Assert.Null(GameObject.Find("p1001"));
 			Assert.Equal("", Ui("StatusPanel/AR/HeaderText").GetComponent<UILabel>().text);
@@ -99,7 +92,7 @@ public class ProductTests
 		{
 			ChooseProduct("p1001");
 			Assert.True(FindMarker());
-			Marker(TrackableBehaviour.Status.NOT_FOUND);
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 			EngineHost.RunFrames(3);
 		}
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Cache", CacheController.URLToName("http://content.example/layout/product/p1001/p1001_seat.bin"))));
@@ -208,10 +201,7 @@ public class ProductTests
 	{
 		using (Device.Serve())
 		{
-			Device.Launch();
-			Assert.True(Device.RunUntilScene("SDStartScene"));
-			AppHost.Click("UIRoot/ContentPanel/Start/CatalogueButton");
-			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
+			Device.FromStart("CatalogueButton", "SDDiscoverScene");
 			GameObject ring = Ui("DiscoverSceneLoader/Loader");
 			EngineHost.RunFrames(105);
 			Assert.False(ring.activeSelf);
@@ -248,10 +238,7 @@ public class ProductTests
 	{
 		using (Device.Serve())
 		{
-			Device.Launch();
-			Assert.True(Device.RunUntilScene("SDStartScene"));
-			AppHost.Click("UIRoot/ContentPanel/Start/ScanButton");
-			Assert.True(Device.RunUntilScene("SDARScene"));
+			Device.FromStart("ScanButton", "SDARScene");
 			EngineHost.RunFrames(2);
 			Assert.Equal(new[] { "AR", "Loading", "Screenshot", "SharedContent" },
 				GameObject.Find("UIRoot/ContentPanel").transform.Cast<Transform>().Select(t => t.name).OrderBy(n => n));

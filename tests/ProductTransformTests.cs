@@ -16,31 +16,19 @@ static class ArDevice
 	{
 		if (data == null)
 		{
-			data = Device.Launch(launchParams);
+			Device.Launch(launchParams);
 		}
 		else
 		{
-			EngineHost.PersistentDataPath = data;
-			EngineHost.Reset();
-			TrackerManager.ResetDevice();
-			AppHost.Start(data);
+			Relaunch.Start(data);
 		}
-		Assert.True(Device.RunUntilScene("SDStartScene"));
-		PlayerPrefs.SetString("url", "viewer://open?jalrovexid=p1001");
-		EngineHost.PauseApplication(true);
-		EngineHost.PauseApplication(false);
-		Assert.True(Device.RunUntilScene("SDARScene"));
+		Device.ChooseByLink("p1001");
 		EngineHost.RunFrames(10);
 		beforeMarker?.Invoke();
-		Marker(TrackableBehaviour.Status.TRACKED);
+		Device.Marker(TrackableBehaviour.Status.TRACKED);
 		Assert.True(EngineHost.RunUntil(() => AppController.Instance.VisualProductObject != null, 300));
 		EngineHost.RunFrame();
 		return AppController.Instance.VisualProductObject.transform.Find("Container");
-	}
-
-	public static void Marker(TrackableBehaviour.Status status)
-	{
-		GameObject.Find("marker01").GetComponent<ImageTargetBehaviour>().ReportStatus(status);
 	}
 
 	public static void Drag(Vector2 from, Vector2 to)
@@ -112,9 +100,7 @@ public class ProductTransformTests
 		JsonNode product = JsonNode.Parse(File.ReadAllText(productFile));
 		product["ar"]["useVerticalMovement"] = true;
 		File.WriteAllText(productFile, product.ToJsonString());
-		JsonObject config = Device.ReadConfig(root);
-		config["features"]["useProductMovement"] = false;
-		Device.WriteConfig(root, "config-fixed.json.gz", config);
+		string fixedConfig = Device.Config(root, "config-fixed", c => c["features"]["useProductMovement"] = false);
 		Vector2 c = ArDevice.Center;
 		using (Device.Serve(root))
 		{
@@ -123,7 +109,7 @@ public class ProductTransformTests
 			Vector3 offset = Touches.desiredPosition;
 			Assert.True(offset.y > 100 && Math.Abs(offset.x) < 0.01f && Math.Abs(offset.z) < 1f, offset.ToString());
 
-			ArDevice.ShowProduct("configURL=http://content.example/" + Device.ConfigFolder + "config-fixed.json.gz");
+			ArDevice.ShowProduct(fixedConfig);
 			ArDevice.Drag(c, c + new Vector2(0, 100));
 			ArDevice.Drag(c, c + new Vector2(100, 0));
 			Assert.Equal(Vector3.zero, Touches.desiredPosition);
@@ -135,14 +121,11 @@ public class ProductTransformTests
 	public void MiniModeShrinksAProductTheCameraIsInside()
 	{
 		string root = Device.CopyContent();
-		JsonObject config = Device.ReadConfig(root);
-		config["features"]["useProductMiniMode"] = true;
-		Device.WriteConfig(root, "config-mini.json.gz", config);
+		string mini = Device.Config(root, "config-mini", c => c["features"]["useProductMiniMode"] = true);
 		Vector3 inside = new Vector3(0, 20, 0);
 		using (Device.Serve(root))
 		{
-			Transform container = ArDevice.ShowProduct("configURL=http://content.example/" + Device.ConfigFolder + "config-mini.json.gz",
-				beforeMarker: () => GameObject.Find("ARCamera").transform.position = inside);
+			Transform container = ArDevice.ShowProduct(mini, beforeMarker: () => GameObject.Find("ARCamera").transform.position = inside);
 			EngineHost.RunFrames(2);
 			Assert.True(AssetController.Instance.IsProductMini);
 			Assert.True(AssetController.Instance.CurrentAssetScale < 0.5f);

@@ -16,20 +16,7 @@ public class ScanTests
 	// A config variant (action "menu": the catalogue first) served from root; gives the launch params.
 	static string Config(string root, string name, Action<JsonNode> features = null)
 	{
-		JsonObject config = Device.ReadConfig(root);
-		config["action"] = "menu";
-		features?.Invoke(config["features"]);
-		Device.WriteConfig(root, name + ".json.gz", config);
-		return "configURL=http://content.example/" + Device.ConfigFolder + name + ".json.gz;dataURL=layout/";
-	}
-
-	// The catalogue page opens and its bridge queue answers.
-	static void Bridge(string answer)
-	{
-		UniWebView page = GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>();
-		page.SendPageMessage("webviewopened");
-		page.SendPageMessage("fetch_queue_message");
-		page.AnswerScript(answer);
+		return Device.Config(root, name, c => { c["action"] = "menu"; features?.Invoke(c["features"]); }) + ";dataURL=layout/";
 	}
 
 	// Started with that config, p1001 chosen in the catalogue, AR open.
@@ -38,14 +25,9 @@ public class ScanTests
 		Device.Launch(launch);
 		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
 		EngineHost.RunFrames(3);
-		Bridge("{\"action\":\"visualizeProduct\",\"product\":{\"id\":\"p1001\"}}");
+		Device.PageAnswers(Device.Visualize("p1001"));
 		Assert.True(Device.RunUntilScene("SDARScene"));
 		EngineHost.RunFrames(5);
-	}
-
-	static void Report(string marker, TrackableBehaviour.Status status)
-	{
-		GameObject.Find(marker).GetComponent<ImageTargetBehaviour>().ReportStatus(status);
 	}
 
 	static bool ProductShown()
@@ -62,7 +44,7 @@ public class ScanTests
 		using (Device.Serve(root))
 		{
 			ToAR(Config(root, "nomenu", NoMenu));
-			Report("marker01", TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED);
 			Assert.True(ProductShown());
 			Assert.Equal("X", GameObject.Find(Status).GetComponent<UISprite>().spriteName);
 			AssetController.Instance.CurrentAssetScale = 3;
@@ -73,14 +55,14 @@ public class ScanTests
 			Assert.False(Tracker.IsActive);
 			Assert.Equal(1, AssetController.Instance.CurrentAssetScale);
 			Assert.False(Tracker.TargetFinder.IsRequesting());
-			Report("marker01", TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED);
 			EngineHost.RunFrames(20);
 			Assert.Null(AppController.Instance.CurrentTrackTarget);
 			Assert.False(Tracker.IsActive);
 			EngineHost.RunFrames(10);
 			Assert.True(Tracker.IsActive);
 			Assert.False(AppController.Instance.forceLoseTarget);
-			Report("marker01", TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED);
 			Assert.True(ProductShown());
 			Assert.Equal("marker01", AppController.Instance.CurrentTrackTarget.name);
 		}
@@ -100,7 +82,7 @@ public class ScanTests
 		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
 		EngineHost.RunFrames(3);
 		server.Dispose();
-		Bridge("{\"action\":\"jalrovexScan\"}");
+		Device.PageAnswers("{\"action\":\"jalrovexScan\"}");
 		Assert.True(Device.RunUntilScene("SDARScene"));
 		EngineHost.RunFrames(3);
 		Assert.True(AppController.Instance.scanMode && AppController.Instance.useCloudReco);
@@ -109,11 +91,11 @@ public class ScanTests
 		Assert.Null(GameObject.Find("UserDefinedTargetController"));
 		Assert.Null(GameObject.Find(AR + "CameraButton"));
 		Assert.Equal("POINT THE CAMERA AT A MARKER", GameObject.Find(AR + "Focus/FindMarkerText").GetComponent<UILabel>().text);
-		Report("marker01", TrackableBehaviour.Status.TRACKED);
+		Device.Marker(TrackableBehaviour.Status.TRACKED);
 		EngineHost.RunFrames(2);
 		Assert.Equal("marker01", AppController.Instance.CurrentTrackTarget.name);
 		Assert.False(Tracker.TargetFinder.IsRequesting());
-		Report("marker01", TrackableBehaviour.Status.NOT_FOUND);
+		Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 		Assert.Null(AppController.Instance.CurrentTrackTarget);
 		Assert.True(Tracker.TargetFinder.IsRequesting());
 	}
@@ -144,7 +126,7 @@ public class ScanTests
 			Assert.True(AppController.Instance.dynamicMarkerDataSet.Contains(target.GetComponent<ImageTargetBehaviour>().Trackable));
 			Assert.True(Tracker.IsActive && !AppController.Instance.forceLoseTarget);
 			target.transform.position = new Vector3(10, 0, 0);
-			Report("UserDefinedTarget-0", TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED, "UserDefinedTarget-0");
 			Assert.True(ProductShown());
 			EngineHost.RunFrames(2);
 			Transform product = AppController.Instance.VisualProductObject.transform;
@@ -167,7 +149,7 @@ public class ScanTests
 		{
 			ToAR(Config(root, "menu"));
 			Func<string> slots = () => string.Concat(Enumerable.Range(1, 4).Select(i => GameObject.Find(AR + "TrialID/Char" + i).GetComponent<UILabel>().text));
-			Report(Trial, TrackableBehaviour.Status.TRACKED);
+			Device.Marker(TrackableBehaviour.Status.TRACKED, Trial);
 			EngineHost.RunFrames(2);
 			Assert.NotNull(GameObject.Find(AR + "TrialID"));
 			Assert.True(TouchScreenKeyboard.visible);

@@ -40,17 +40,11 @@ public class StartupTests
 	{
 		string root = Device.CopyContent();
 		var scenes = new[] { ("menu", "SDDiscoverScene"), ("ar", "SDARScene"), ("", "SDStartScene"), ("other", "SDDiscoverScene") };
-		foreach (var (action, _) in scenes)
-		{
-			JsonObject config = Device.ReadConfig(root);
-			config["action"] = action;
-			Device.WriteConfig(root, "config-" + action + ".json.gz", config);
-		}
 		using (Device.Serve(root))
 		{
 			foreach (var (action, scene) in scenes)
 			{
-				Device.Launch("configURL=http://content.example/" + Device.ConfigFolder + "config-" + action + ".json.gz;dataURL=shop/");
+				Device.Launch(Device.Config(root, "config-" + action, c => c["action"] = action) + ";dataURL=shop/");
 				Assert.True(Device.RunUntilScene(scene), action + " -> " + Application.loadedLevelName);
 				Assert.Contains("RunConfigAction : " + action, EngineHost.Log);
 				Assert.Equal("shop/", NetworkController.Instance.LayoutURL);
@@ -62,9 +56,7 @@ public class StartupTests
 	public void UpgradeActionShowsTheNativeMessage()
 	{
 		string root = Device.CopyContent();
-		JsonObject config = Device.ReadConfig(root);
-		config["action"] = "upgrade";
-		Device.WriteConfig(root, "config.json.gz", config);
+		Device.Config(root, "config", c => c["action"] = "upgrade");
 		using (Device.Serve(root))
 		{
 			Device.Launch();

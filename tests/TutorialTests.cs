@@ -68,7 +68,7 @@ public class TutorialTests
 		{
 			ArDevice.ShowProduct();
 			Assert.Equal("Title", OnController.CurrentState);
-			ArDevice.Marker(TrackableBehaviour.Status.NOT_FOUND);
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 			EngineHost.RunFrames(2);
 			Assert.True(AppController.Instance.VisualProductObject == null);
 			Assert.Equal("Idle", OnController.CurrentState);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class WebToAppTests
 {
-	static UniWebView WebView() { return GameObject.FindGameObjectWithTag("Controller").GetComponent<UniWebView>(); }
-
 	static void LaunchWith(string url)
 	{
 		Relaunch.Start(Directory.CreateTempSubdirectory("viewer-data-").FullName, () => PlayerPrefs.SetString("url", url));
@@ -28,7 +26,7 @@ public class WebToAppTests
 
 			ViewController.Instance.ActivateAction(SDGUIAction.GoToMenuScene);
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-			Assert.Equal("http://content.example/layout/lamps.html", WebView().url);
+			Assert.Equal("http://content.example/layout/lamps.html", Device.Page().url);
 		}
 	}
 
@@ -39,7 +37,7 @@ public class WebToAppTests
 		{
 			LaunchWith("viewer://open?key=lamps");
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
-			Assert.Equal("http://content.example/layout/index.html#lamps", WebView().url);
+			Assert.Equal("http://content.example/layout/index.html#lamps", Device.Page().url);
 			Assert.DoesNotContain(EngineHost.Log, l => l.Contains("AppOpenFromWeb2App"));
 			Assert.False(PlayerPrefs.HasKey("url"));
 
