@@ -9,14 +9,11 @@ using System.Globalization;
 /// </summary>
 public class Analytics : MonoBehaviour, IAnalytics
 {
-	private string trackingID;
 	private Dictionary<string, float> timedEvents = new Dictionary<string, float>();
-	private List<string> timedEventOrder = new List<string>();
 
 	public void StartAnalytics(string id)
 	{
-		trackingID = id;
-		Debug.Log("Analytics started: " + trackingID);
+		Debug.Log("Analytics started: " + id);
 	}
 
 	public void LogAnalyticsEvent(string eventName, Dictionary<string, string> parameters = null)
@@ -47,8 +44,6 @@ public class Analytics : MonoBehaviour, IAnalytics
 	{
 		if (start)
 		{
-			timedEventOrder.Remove(eventName);
-			timedEventOrder.Add(eventName);
 			timedEvents[eventName] = Time.time;
 			Debug.Log("Analytics timed event started: " + eventName);
 		}
@@ -56,14 +51,13 @@ public class Analytics : MonoBehaviour, IAnalytics
 		{
 			float duration = Time.time - timedEvents[eventName];
 			timedEvents.Remove(eventName);
-			timedEventOrder.Remove(eventName);
 			Debug.Log("Analytics timed event ended: " + eventName + " (" + duration.ToString("0.00", CultureInfo.InvariantCulture) + "s)");
 		}
 	}
 
 	public void StopTimedAnalytics()
 	{
-		foreach (string eventName in timedEventOrder.ToArray())
+		foreach (string eventName in new List<string>(timedEvents.Keys))
 		{
 			LogAnalyticsTimedEvent(eventName, false);
 		}

@@ -31,8 +31,5 @@ public class AppSpecific : IDisposable
 
 	public void Dispose()
 	{
-		controller = null;
-		uiPrefab = null;
-		uiEvent = null;
 	}
 }

@@ -9,8 +9,8 @@ public class BuildCircleMesh : MonoBehaviour
 {
 	public float startAngle = 0f;
 	public float endAngle = 360f;
-	public float innerRadius = 0.8f;
-	public float outerRadius = 1f;
+	private const float innerRadius = 0.8f;
+	private const float outerRadius = 1f;
 
 	private float builtStartAngle = float.NaN;
 	private float builtEndAngle = float.NaN;

@@ -84,22 +84,11 @@ public static class Helper
 	}
 
 	/// <summary>
-	/// Native alert with up to two buttons; "OK" when none are given.
+	/// Native alert with the given button; "OK" when none is given.
 	/// </summary>
 	public static void DisplayNativeMessage(string title, string message, string[] buttons = null)
 	{
-		if (buttons == null || buttons.Length == 0)
-		{
-			EtceteraAndroid.showAlert(title, message, "OK");
-		}
-		else if (buttons.Length == 1)
-		{
-			EtceteraAndroid.showAlert(title, message, buttons[0]);
-		}
-		else
-		{
-			EtceteraAndroid.showAlert(title, message, buttons[0], buttons[1]);
-		}
+		EtceteraAndroid.showAlert(title, message, buttons == null ? "OK" : buttons[0]);
 	}
 
 	public static T[] ConvertToArray<T>(object[] array)

@@ -65,10 +65,6 @@ public class MarkerFollower : MonoBehaviour
 			}
 			state = MarkerState.Idle;
 		}
-		else
-		{
-			state = newState;
-		}
 	}
 
 	void LateUpdate()

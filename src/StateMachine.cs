@@ -18,8 +18,6 @@ public class StateMachine : MonoBehaviour
 	protected void InitializeStateMachine(bool debug)
 	{
 		debugStates = debug;
-		transitions.Clear();
-		currentState = null;
 	}
 
 	protected void AddStateWithTransitions(string state, string[] nextStates)
@@ -30,7 +28,7 @@ public class StateMachine : MonoBehaviour
 	/// <summary>
 	/// The first request sets any known state; after that only the listed transitions are taken.
 	/// </summary>
-	protected bool RequestState(string newState)
+	protected void RequestState(string newState)
 	{
 		if (!transitions.ContainsKey(newState) ||
 			(currentState != null && Array.IndexOf(transitions[currentState], newState) < 0))
@@ -39,7 +37,7 @@ public class StateMachine : MonoBehaviour
 			{
 				Debug.Log("StateMachine: " + currentState + " -> " + newState + " refused");
 			}
-			return false;
+			return;
 		}
 
 		string oldState = currentState;
@@ -49,7 +47,6 @@ public class StateMachine : MonoBehaviour
 			Debug.Log("StateMachine: " + oldState + " -> " + newState);
 		}
 		CallStateMethod("Enter" + newState, new object[] { oldState });
-		return true;
 	}
 
 	protected void StateUpdate()

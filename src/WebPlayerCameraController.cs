@@ -6,7 +6,7 @@ using UnityEngine;
 public class WebPlayerCameraController : MonoBehaviour
 {
 	public float distance = 100f;
-	public float speed = 0.25f;
+	private const float speed = 0.25f;
 
 	private float yaw;
 	private float pitch = 30f;
