@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Application, PlayerPrefs, Resources, TextAsset, Debug, Time.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
@@ -11,7 +10,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string loadedLevelName { get; internal set; } = "";
-        public static int loadedLevel { get; internal set; }
         public static string persistentDataPath { get { return Directory.CreateDirectory(EngineHost.PersistentDataPath).FullName; } }
         public static string temporaryCachePath { get { return Directory.CreateDirectory(Path.Combine(EngineHost.PersistentDataPath, "tmp")).FullName; } }
 
@@ -64,7 +62,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture)); }
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs)); }
 
         static void Set(string key, string value)
@@ -77,8 +74,7 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; private set; }
-        public byte[] bytes { get; private set; }
-        internal TextAsset(string text, byte[] bytes) { this.text = text; this.bytes = bytes; }
+        internal TextAsset(string text) { this.text = text; }
         public override string ToString() { return text; }
     }
 
@@ -91,7 +87,7 @@ namespace UnityEngine
         {
             if (cache.TryGetValue(path, out Object o) && o) return o;
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-            if (File.Exists(file + ".txt")) o = new TextAsset(File.ReadAllText(file + ".txt"), File.ReadAllBytes(file + ".txt"));
+            if (File.Exists(file + ".txt")) o = new TextAsset(File.ReadAllText(file + ".txt"));
             else if (File.Exists(file + ".png"))
             {
                 var texture = new Texture2D(2, 2);
@@ -102,12 +98,6 @@ namespace UnityEngine
             else return null;
             o.name = Path.GetFileName(path);
             return cache[path] = o;
-        }
-
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            Object o = Load(path);
-            return systemTypeInstance.IsInstanceOfType(o) ? o : null;
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
@@ -134,17 +124,15 @@ namespace UnityEngine
     public static class Time
     {
         static double now, levelLoaded;
-        static readonly Stopwatch clock = Stopwatch.StartNew();
 
         public static float deltaTime { get { return EngineHost.FrameStep; } }
         public static float time { get { return (float)now; } }
         public static float timeSinceLevelLoad { get { return (float)(now - levelLoaded); } }
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
         internal static double exactTime { get { return now; } }
         internal static void Advance(float step) { frameCount++; now += step; }
         internal static void LevelLoaded() { levelLoaded = now; }
-        internal static void Reset() { now = levelLoaded = 0; frameCount = 0; clock.Restart(); }
+        internal static void Reset() { now = levelLoaded = 0; frameCount = 0; }
     }
 }

@@ -2,10 +2,10 @@
 // The device state has public setters (stand-in's own) that the host sets.
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum ScreenOrientation { Portrait }
+    public enum DeviceOrientation { Portrait }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
+    public enum TouchScreenKeyboardType { Default }
 
     public static class Screen
     {
@@ -17,9 +17,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -27,15 +25,13 @@ namespace UnityEngine
     {
         public static Touch[] touches { get; set; } = new Touch[0];
         public static int touchCount { get { return touches.Length; } }
-        public static Touch GetTouch(int index) { return touches[index]; }
-        public static Vector3 mousePosition { get; set; }
-        public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Portrait;
+        public static DeviceOrientation deviceOrientation { get; } = DeviceOrientation.Portrait;
 
-        // Stand-in's own: per mouse button, held / pressed this frame / released this frame.
-        public static readonly bool[] mouseButtonHeld = new bool[3], mouseButtonDown = new bool[3], mouseButtonUp = new bool[3];
-        public static bool GetMouseButton(int button) { return mouseButtonHeld[button]; }
-        public static bool GetMouseButtonDown(int button) { return mouseButtonDown[button]; }
-        public static bool GetMouseButtonUp(int button) { return mouseButtonUp[button]; }
+        // No mouse on the device: no button is ever held, pressed or released.
+        public static Vector3 mousePosition { get; }
+        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
     }
 
     public class TouchScreenKeyboard
@@ -49,7 +45,7 @@ namespace UnityEngine
         public bool active { get; set; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
-            bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
+            bool autocorrection = true, bool multiline = false, bool secure = false)
         {
             return lastOpened = new TouchScreenKeyboard { text = text ?? "", active = true };
         }

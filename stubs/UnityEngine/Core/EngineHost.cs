@@ -28,7 +28,7 @@ namespace UnityEngine
         public static readonly List<KeyValuePair<string, object[]>> ExternalCalls = new List<KeyValuePair<string, object[]>>();
 
         // Seconds per frame.
-        public static float FrameStep { get; set; } = 1f / 30f;
+        public static float FrameStep { get; } = 1f / 30f;
 
         // Application.persistentDataPath; Application.temporaryCachePath is its "tmp" subfolder.
         public static string PersistentDataPath
@@ -113,7 +113,6 @@ namespace UnityEngine
             lock (requests) requests.Clear();
             Time.Reset();
             Application.loadedLevelName = "";
-            Application.loadedLevel = 0;
             Resources.Clear();
             PlayerPrefs.Reload();
             TouchScreenKeyboard.lastOpened = null;
@@ -147,12 +146,11 @@ namespace UnityEngine
                 foreach (GameObject g in objects.ToArray())
                     if (!g.destroyed && g.transform.parent == null && !g.keepOnLoad) g.DestroyNow();
             Application.loadedLevelName = name;
-            Application.loadedLevel = sceneNames.IndexOf(name);
             Time.LevelLoaded();
             scenes[name]();
             if (!first)
                 foreach (MonoBehaviour b in behaviours.ToArray())
-                    if (b.awoken && !b.destroyed && b.gameObject.IsLive) b.Call("OnLevelWasLoaded", Application.loadedLevel);
+                    if (b.awoken && !b.destroyed && b.gameObject.IsLive) b.Call("OnLevelWasLoaded", sceneNames.IndexOf(name));
         }
 
         static bool Runs(MonoBehaviour b) { return !b.destroyed && b.awoken && b.enabled && b.gameObject.IsLive; }

@@ -21,18 +21,12 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
             this.name = name;
             transform = (Transform)AddRaw(typeof(Transform));
             EngineHost.objects.Add(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
         }
 
         public bool activeSelf { get { return active; } }
@@ -105,26 +99,24 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 
-        // Depth first, this object first; only active objects unless includeInactive.
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        // Depth first, this object first; active objects only.
+        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>()
         {
             var found = new List<T>();
-            Collect(this, includeInactive, found);
+            Collect(this, found);
             return found.ToArray();
         }
 
-        static void Collect<T>(GameObject g, bool includeInactive, List<T> found)
+        static void Collect<T>(GameObject g, List<T> found)
         {
-            if (!includeInactive && !g.activeInHierarchy) return;
+            if (!g.activeInHierarchy) return;
             found.AddRange(g.components.OfType<T>());
-            foreach (Transform child in g.transform.children) Collect(child.gameObject, includeInactive, found);
+            foreach (Transform child in g.transform.children) Collect(child.gameObject, found);
         }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
         // Calls the method (private too) on every behaviour of this object that has it; not sent to inactive objects.
         public void SendMessage(string methodName, object value, SendMessageOptions options)

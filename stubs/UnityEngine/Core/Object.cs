@@ -37,14 +37,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object copy = Instantiate(original);
-            Transform t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-
         public static void Destroy(Object obj)
         {
             if (!IsNull(obj) && !EngineHost.toDestroy.Contains(obj)) EngineHost.toDestroy.Add(obj);

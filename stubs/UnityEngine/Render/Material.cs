@@ -47,9 +47,6 @@ namespace UnityEngine
         public void SetTextureScale(string propertyName, Vector2 scale) => scales[propertyName] = scale;
         public Vector2 GetTextureScale(string propertyName) => scales.TryGetValue(propertyName, out Vector2 s) ? s : new Vector2(1, 1);
 
-        public bool HasProperty(string propertyName) => colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName)
-            || textures.ContainsKey(propertyName) || scales.ContainsKey(propertyName);
-
         // Lines read: "m_Name: X" and "- _Prop: {r: 1, g: 1, b: 1, a: 1}" (a colour)
         // or "- _Prop: 0.5" (a float); everything else is skipped.
         internal static Material LoadFromFile(string path)

@@ -6,22 +6,15 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
-        Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
         Vector2[] _uv = new Vector2[0];
         int[] _triangles = new int[0];
 
         // As in Unity, the arrays are copied in and out.
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])value.Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set { _triangles = (int[])value.Clone(); RecalculateBounds(); } }
         public Bounds bounds { get; set; }
-
-        public void Clear()
-        {
-            _vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _triangles = new int[0];
-            bounds = default;
-        }
 
         public void RecalculateBounds()
         {
@@ -29,20 +22,6 @@ namespace UnityEngine
             var b = new Bounds(_vertices[0], Vector3.zero);
             foreach (Vector3 v in _vertices) b.Encapsulate(v);
             bounds = b;
-        }
-
-        // Each vertex normal is the normalized sum of the face normals of its triangles.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[_vertices.Length];
-            for (int i = 0; i + 2 < _triangles.Length; i += 3)
-            {
-                int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
-                Vector3 face = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            _normals = n;
         }
     }
 
@@ -157,7 +136,6 @@ namespace UnityEngine
             mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
             mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 1) };
             mesh.triangles = new[] { 0, 1, 2, 1, 0, 3 };
-            mesh.RecalculateNormals();
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>();
             go.AddComponent<BoxCollider>();

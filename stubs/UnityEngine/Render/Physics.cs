@@ -11,7 +11,7 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+        public Vector3 size => extents * 2f;
         public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
         public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 
@@ -36,14 +36,13 @@ namespace UnityEngine
             return world;
         }
 
-        public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
 
     public struct Ray
     {
         Vector3 dir;
         public Vector3 origin { get; set; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Vector3 direction => dir;
 
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
 
@@ -54,8 +53,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 point;
-        public float distance;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
@@ -78,7 +75,7 @@ namespace UnityEngine
                 if (c.IntersectRay(ray, out float d) && d <= best)
                 {
                     best = d;
-                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d };
+                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d) };
                 }
             }
             return hitInfo.collider != null;

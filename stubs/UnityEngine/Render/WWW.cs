@@ -3,7 +3,6 @@
 // until it is done.
 using System;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -20,7 +19,6 @@ namespace UnityEngine
         public string error { get; private set; }
         public bool isDone => done;
         bool IPendingYield.IsDone => done;
-        public string text => Encoding.UTF8.GetString(bytes);
 
         public WWW(string url)
         {
