@@ -32,7 +32,6 @@ public static class MeshSerializer
 		mesh.vertices = vertices;
 		mesh.uv = uv;
 		mesh.triangles = triangles;
-		mesh.RecalculateBounds();
 		return mesh;
 	}
 }

@@ -19,7 +19,6 @@ public struct UniWebViewEdgeInsets
 
 public struct UniWebViewMessage
 {
-	public string rawMessage;
 	public string path;
 	public Dictionary<string, string> args;
 }
@@ -74,7 +73,7 @@ public class UniWebView : MonoBehaviour
 
 	public void SendPageMessage(string path)
 	{
-		var message = new UniWebViewMessage { rawMessage = "uniwebview://" + path, path = path, args = new Dictionary<string, string>() };
+		var message = new UniWebViewMessage { path = path, args = new Dictionary<string, string>() };
 		if (OnReceivedMessage != null)
 			OnReceivedMessage(this, message);
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-	public enum Joins { Fill, Weld, None }
+	public enum Joins { Weld, None }
 
 	public class VectorLine
 	{

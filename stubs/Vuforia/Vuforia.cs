@@ -1,7 +1,7 @@
 // Stand-in for Vuforia (marker tracking SDK, camera device and cloud recognition). No camera image
 // is analysed: the host (the device) reports what the camera sees through the members marked as the
 // stand-in's own: TrackableBehaviour.ReportStatus, ImageTargetBuilder.ReportFrameQuality,
-// TrackerManager.ResetDevice, CameraDevice.IsStarted/CurrentFocusMode, TargetFinder.IsRequesting.
+// TrackerManager.ResetDevice, CameraDevice.IsStarted, TargetFinder.IsRequesting.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -168,13 +168,11 @@ public interface ITrackableEventHandler
 public interface Trackable
 {
 	string Name { get; }
-	int ID { get; }
 }
 
 public interface ExtendedTrackable : Trackable
 {
 	bool StartExtendedTracking();
-	bool StopExtendedTracking();
 }
 
 public interface ImageTarget : ExtendedTrackable
@@ -183,34 +181,22 @@ public interface ImageTarget : ExtendedTrackable
 
 class ImageTargetImpl : ImageTarget
 {
-	static int nextID = 1;
-
 	public ImageTargetImpl(string name)
 	{
 		Name = name;
-		ID = nextID++;
 	}
 
 	public string Name { get; }
-	public int ID { get; }
-	public bool ExtendedTracking { get; private set; }
 
 	public bool StartExtendedTracking()
 	{
-		ExtendedTracking = true;
-		return true;
-	}
-
-	public bool StopExtendedTracking()
-	{
-		ExtendedTracking = false;
 		return true;
 	}
 }
 
 public class TrackableBehaviour : MonoBehaviour
 {
-	public enum Status { UNKNOWN, UNDEFINED, NOT_FOUND, DETECTED, TRACKED, EXTENDED_TRACKED }
+	public enum Status { UNKNOWN, NOT_FOUND, DETECTED, TRACKED, EXTENDED_TRACKED }
 
 	internal Trackable trackable;
 	readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
@@ -250,13 +236,12 @@ public class ImageTargetBehaviour : TrackableBehaviour
 
 public class CameraDevice
 {
-	public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
+	public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO }
 
 	public static CameraDevice Instance { get; internal set; } = new CameraDevice();
 
 	// Stand-in's own, for the host: Vuforia starts the camera with the AR camera.
 	public bool IsStarted { get; private set; } = true;
-	public FocusMode CurrentFocusMode { get; private set; } = FocusMode.FOCUS_MODE_NORMAL;
 
 	public bool Start()
 	{
@@ -272,7 +257,6 @@ public class CameraDevice
 
 	public bool SetFocusMode(FocusMode mode)
 	{
-		CurrentFocusMode = mode;
 		return true;
 	}
 }
@@ -280,7 +264,6 @@ public class CameraDevice
 public class TrackableSource
 {
 	internal string name;
-	internal float width;
 }
 
 public class ImageTargetBuilder
@@ -297,12 +280,6 @@ public class ImageTargetBuilder
 		return true;
 	}
 
-	public bool StopScan()
-	{
-		scanning = false;
-		return true;
-	}
-
 	public FrameQuality GetFrameQuality()
 	{
 		return frameQuality;
@@ -313,7 +290,7 @@ public class ImageTargetBuilder
 	{
 		if (!scanning)
 			return false;
-		trackableSource = new TrackableSource { name = targetName, width = sceneSizeWidth };
+		trackableSource = new TrackableSource { name = targetName };
 		return true;
 	}
 

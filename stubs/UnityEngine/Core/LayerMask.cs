@@ -11,7 +11,6 @@ namespace UnityEngine
         private int m_Mask;
         static Dictionary<string, int> layers;
 
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 

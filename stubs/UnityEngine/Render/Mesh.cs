@@ -96,9 +96,9 @@ namespace UnityEngine
         public Vector3 GetPosition(int index) => positions[index];
     }
 
-    public enum TextAlignment { Left, Center, Right }
+    public enum TextAlignment { Left, Center }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, MiddleCenter }
 
     public class Font : Object
     {
