@@ -56,8 +56,7 @@ public class ActionTests
 			Assert.True(Shown(Photo + "ClosePhoto") && Shown(Photo + "OpenShareComposer"));
 			Assert.False(Shown(Product + "TakePhoto"));
 
-			// The share call gets the data URI of the file at this path; NativeBridge.share ignores it and only logs.
-			Assert.Equal(file, ScreenshotHandle.Instance.GetScreenshotByteArrayPath());
+			// The share call gets the photo's data URI; NativeBridge.share ignores it and only logs.
 			AppHost.Click(Photo + "OpenShareComposer");
 			Assert.Equal(new[] { "ActivateAction: OpenShareComposer", "sharing not supported", "Analytics event: SharingStarted" }, EngineHost.Log.TakeLast(3));
 

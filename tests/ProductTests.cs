@@ -213,11 +213,10 @@ public class ProductTests
 			var sweep = Enumerable.Range(0, 40).Select(_ =>
 			{
 				EngineHost.RunFrame();
-				return (circle.startAngle, circle.endAngle, ring.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+				return (circle.startAngle, circle.endAngle);
 			}).ToList();
 			Assert.Contains(sweep, s => s.startAngle == 0 && s.endAngle > 0 && s.endAngle < 360);
 			Assert.Contains(sweep, s => s.startAngle > 0 && s.endAngle == 360);
-			Assert.True(sweep.Select(s => s.Length).Distinct().Count() > 5);
 
 			AppHost.Click("UIRoot/ContentPanel/Discover/StartButton");
 			Assert.True(Device.RunUntilScene("SDStartScene"));

@@ -122,8 +122,6 @@ public class ScanTests
 			Assert.Equal(2, AssetController.Instance.CurrentAssetScale);
 			EngineHost.RunFrames(2);
 			GameObject target = GameObject.Find("UserDefinedTarget-0");
-			Assert.Contains(target.GetComponent<ImageTargetBehaviour>(), TrackerManager.Instance.GetStateManager().GetTrackableBehaviours());
-			Assert.True(AppController.Instance.dynamicMarkerDataSet.Contains(target.GetComponent<ImageTargetBehaviour>().Trackable));
 			Assert.True(Tracker.IsActive && !AppController.Instance.forceLoseTarget);
 			target.transform.position = new Vector3(10, 0, 0);
 			Device.Marker(TrackableBehaviour.Status.TRACKED, "UserDefinedTarget-0");

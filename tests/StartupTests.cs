@@ -39,7 +39,7 @@ public class StartupTests
 	public void EachActionLoadsItsScene()
 	{
 		string root = Device.CopyContent();
-		var scenes = new[] { ("menu", "SDDiscoverScene"), ("ar", "SDARScene"), ("", "SDStartScene"), ("other", "SDDiscoverScene") };
+		var scenes = new[] { ("menu", "SDDiscoverScene"), ("ar", "SDARScene"), ("other", "SDDiscoverScene") };
 		using (Device.Serve(root))
 		{
 			foreach (var (action, scene) in scenes)

@@ -1,5 +1,5 @@
 // Stand-in for the Etcetera plug-in (EtceteraAndroid): native web view, movie player and alert.
-// Each call is logged and recorded in a static list (the lists are the stand-in's own, for the host).
+// Each call is logged; shown web views and alerts are also recorded in static lists (the stand-in's own, for the host).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,7 +8,6 @@ public static class EtceteraAndroid
 	public enum ScalingMode { AspectFit }
 
 	public static readonly List<string> ShownWebViews = new List<string>();
-	public static readonly List<string> PlayedMovies = new List<string>();
 	public static readonly List<string[]> Alerts = new List<string[]>();  // {title, message, button}
 
 	public static void showWebView(string url)
@@ -20,7 +19,6 @@ public static class EtceteraAndroid
 	public static void playMovie(string pathOrUrl, uint bgColor, bool showControls, ScalingMode scalingMode, bool closeOnTouch)
 	{
 		Debug.Log("EtceteraAndroid.playMovie: " + pathOrUrl);
-		PlayedMovies.Add(pathOrUrl);
 	}
 
 	public static void showAlert(string title, string message, string positiveButton)

@@ -1,7 +1,6 @@
 // Stand-in for MiniJSON (MiniJSON.Json) built on System.Text.Json. Deserialize gives
 // Dictionary<string, object>, List<object>, string, long, double, bool or null; it reads the first
 // JSON value only and ignores what follows (e.g. zero padding); malformed input gives null.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,7 +66,7 @@ namespace MiniJSON
 		{
 			if (value == null)
 				builder.Append("null");
-			else if (value is string || value is char)
+			else if (value is string)
 				WriteString(builder, value.ToString());
 			else if (value is bool)
 				builder.Append((bool)value ? "true" : "false");
@@ -97,12 +96,10 @@ namespace MiniJSON
 				}
 				builder.Append('}');
 			}
-			else if (value is float)
-				builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
-			else if (value is double || value is decimal)
-				builder.Append(Convert.ToDouble(value).ToString("R", CultureInfo.InvariantCulture));
-			else if (value is sbyte || value is byte || value is short || value is ushort || value is int || value is uint || value is long || value is ulong)
-				builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+			else if (value is double)
+				builder.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
+			else if (value is long)
+				builder.Append(((long)value).ToString(CultureInfo.InvariantCulture));
 			else
 				WriteString(builder, value.ToString());
 		}

@@ -20,7 +20,6 @@ public struct UniWebViewEdgeInsets
 public struct UniWebViewMessage
 {
 	public string path;
-	public Dictionary<string, string> args;
 }
 
 public class UniWebView : MonoBehaviour
@@ -73,7 +72,7 @@ public class UniWebView : MonoBehaviour
 
 	public void SendPageMessage(string path)
 	{
-		var message = new UniWebViewMessage { path = path, args = new Dictionary<string, string>() };
+		var message = new UniWebViewMessage { path = path };
 		if (OnReceivedMessage != null)
 			OnReceivedMessage(this, message);
 	}

@@ -1,6 +1,6 @@
 // Stand-in for UnityHTTP (namespace HTTP): Request, Response and Headers doing real HTTP through a
-// static HttpClient (default proxy, so http_proxy is honoured). acceptGzip decompresses gzip
-// responses. On a failure `exception` is set and `response` stays an empty Response (status 0).
+// static HttpClient (default proxy, so http_proxy is honoured) that decompresses gzip responses
+// (the caller always sets acceptGzip). On a failure `exception` is set and `response` stays an empty Response (status 0).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +44,6 @@ namespace HTTP
 
 	public class Request
 	{
-		static readonly HttpClient plainClient = new HttpClient(new HttpClientHandler());
 		static readonly HttpClient gzipClient = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate });
 
 		public string method;
@@ -76,7 +75,7 @@ namespace HTTP
 				var message = new HttpRequestMessage(new HttpMethod(method), uri);
 				foreach (var header in headers.Items)
 					message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-				using (var reply = await (acceptGzip ? gzipClient : plainClient).SendAsync(message))
+				using (var reply = await gzipClient.SendAsync(message))
 				{
 					var received = new Response { status = (int)reply.StatusCode, Bytes = await reply.Content.ReadAsByteArrayAsync() };
 					foreach (var header in reply.Headers.NonValidated.Concat(reply.Content.Headers.NonValidated))

@@ -1,9 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): GameObject (the render part adds CreatePrimitive in its own partial file).
 // Instantiate copies a hierarchy: new components of the same types (field initializers run), the fields Unity
-// serializes (public or [SerializeField], not delegates) copied, references into the copied hierarchy remapped
-// (also inside arrays and List<T>), then Awake on the active copies.
+// serializes (public or [SerializeField], not delegates) copied, references into the copied hierarchy remapped,
+// then Awake on the active copies.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -75,7 +74,7 @@ namespace UnityEngine
             return c;
         }
 
-        // Attaches a new component; Unity's serializer gives null serialized lists, arrays and strings empty values.
+        // Attaches a new component; Unity's serializer gives null serialized lists and strings empty values.
         internal Component AddRaw(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
@@ -86,7 +85,6 @@ namespace UnityEngine
                 if (f.GetValue(c) != null) continue;
                 Type ft = f.FieldType;
                 if (ft == typeof(string)) f.SetValue(c, "");
-                else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
             }
             if (c is MonoBehaviour b) EngineHost.behaviours.Add(b);
@@ -128,18 +126,17 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        // By name, or by path "a/b" (a leading "/" means from a root); active scene objects only.
+        // By name, or by path "a/b"; active scene objects only.
         public static GameObject Find(string name)
         {
             string[] parts = name.Split('/');
-            int first = name.StartsWith("/") ? 1 : 0;
             foreach (GameObject g in EngineHost.objects)
             {
                 if (!g.IsLive) continue;
                 Transform t = g.transform;
                 int i = parts.Length - 1;
-                while (i >= first && t != null && t.name == parts[i]) { t = t.parent; i--; }
-                if (i < first && (first == 0 || t == null)) return g;
+                while (i >= 0 && t != null && t.name == parts[i]) { t = t.parent; i--; }
+                if (i < 0) return g;
             }
             return null;
         }
@@ -208,20 +205,7 @@ namespace UnityEngine
 
         static object Remap(object value, Dictionary<Object, Object> map)
         {
-            if (value is Object o) return map.TryGetValue(o, out Object copy) ? copy : o;
-            if (value is Array a)
-            {
-                Array n = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) n.SetValue(Remap(a.GetValue(i), map), i);
-                return n;
-            }
-            if (value is IList l && value.GetType().IsGenericType)
-            {
-                IList n = (IList)Activator.CreateInstance(value.GetType());
-                foreach (object e in l) n.Add(Remap(e, map));
-                return n;
-            }
-            return value;
+            return value is Object o && map.TryGetValue(o, out Object copy) ? copy : value;
         }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction, IPendingYield
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
         bool IPendingYield.IsDone { get { return isDone; } }
     }
 
@@ -172,11 +171,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine c in running.Where(c => ReferenceEquals(c.owner, this) && c.methodName == methodName).ToArray()) c.Stop();
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in running.Where(c => ReferenceEquals(c.owner, this)).ToArray()) c.Stop();
         }
 
         internal static void PruneCoroutines()

@@ -30,8 +30,6 @@ namespace UnityEngine
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is GameObject go) return GameObject.Clone(go);
-            if (original is Component c)
-                return GameObject.Clone(c.gameObject).components[c.gameObject.components.IndexOf(c)];
             Object copy = original.InstantiateCopy();
             copy.name = original.name + "(Clone)";
             return copy;
