@@ -2122,6 +2122,10 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 
 				currentMaterial.SetTextureScale("_SpecTex", 
 						new Vector2(currentRealTimeInfo.specularTileX, currentRealTimeInfo.specularTileY));
+				if(EditorController.Instance != null)
+				{
+					EditorController.Instance.SetValuesToSliders(currentMaterial);
+				}
 			}
 			else
 			{

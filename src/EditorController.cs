@@ -177,9 +177,9 @@ public class EditorController : MonoBehaviour
 
                                 if (liveMaterialsContent.ContainsKey("specularSharpness"))
                                 {
-                                    // A slider value of 0–1 maps to sharpness 2–8; for example,
-                                    // 0.5 gives 5.
-                                    liveMaterialsContent["specularSharpness"] = (sliderSpecSharpness.value * 6 + 2).ToString();
+                                    // Written as the slider's 0–1, the range the product loader
+                                    // maps to shininess 2–8.
+                                    liveMaterialsContent["specularSharpness"] = sliderSpecSharpness.value.ToString();
                                 }
 
                                 productMaterialsContents["livematerial"] = liveMaterialsContent;

@@ -13,8 +13,8 @@ public class EditorTests
 	{
 		using (Device.Serve())
 		{
+			// The live material, chosen on load, is handed to the editor.
 			Material material = ProductOnMarker();
-			EditorController.Instance.SetValuesToSliders(material);
 			Assert.True(GameObject.Find("ToggleSliders").activeSelf);
 			Assert.Null(GameObject.Find("SaveChanges"));
 			Assert.Null(GameObject.Find("FresnelStrength"));
@@ -33,6 +33,10 @@ public class EditorTests
 			AppHost.Click("UIRoot/Editor/ToggleSliders");
 			Assert.True(GameObject.Find("SaveChanges").activeSelf);
 			Assert.True(GameObject.Find("SpecSaturation/SliderBG").activeInHierarchy);
+			// Saved untouched, the sharpness goes back as the product held it.
+			AppHost.Click("UIRoot/Editor/SaveChanges");
+			Assert.Equal("0.5", (string)SavedJson()["ar"]["models"][0]["productMaterials"][0]["livematerial"]["specularSharpness"]);
+			AppHost.Click("UIRoot/Editor/ToggleSliders");
 
 			SetSlider("SpecSharpness", 1);
 			SetSlider("DiffuseColor", 0.5f);
@@ -55,7 +59,7 @@ public class EditorTests
 			Assert.Equal(string.Join(",", new[] { diffuse.r, diffuse.g, diffuse.b, 1 }.Select(c => Mathf.RoundToInt(c * 255))), (string)live["diffuseColor"]);
 			Assert.Equal("255,255,255,255", (string)live["specularColor"]);
 			Assert.Equal(0.8f, float.Parse((string)live["specularIntensity"]), 4);
-			Assert.Equal("2", (string)live["specularSharpness"]);
+			Assert.Equal("0", (string)live["specularSharpness"]);
 			Assert.Equal("0.3", (string)live["fresnelStrength"]);
 			Assert.Equal("4", (string)live["normalMapTile"]);
 			Assert.Null(GameObject.Find("SaveChanges"));
@@ -78,8 +82,7 @@ public class EditorTests
 		File.WriteAllText(file, product.ToJsonString());
 		using (Device.Serve(root))
 		{
-			Material material = ProductOnMarker();
-			EditorController.Instance.SetValuesToSliders(material);
+			ProductOnMarker();
 			AppHost.Click("UIRoot/Editor/ToggleSliders");
 			var values = new Dictionary<string, float> { ["DiffuseColor"] = 0, ["DiffuseLightness"] = 1, ["DiffuseSaturation"] = 0, ["SpecColor"] = 0.5f,
 				["SpecLightness"] = 0.8f, ["SpecSaturation"] = 0.5f, ["FresnelStrength"] = 0.25f, ["SpecIntensity"] = 0.5f, ["SpecSharpness"] = 0.5f };
@@ -94,7 +97,7 @@ public class EditorTests
 			live["specularColor"] = "102,204,204,255";
 			live["fresnelStrength"] = "0.25";
 			live["specularIntensity"] = "5";
-			live["specularSharpness"] = "5";
+			live["specularSharpness"] = "0.5";
 			JsonObject shade = (JsonObject)product["ar"]["models"][1]["productMaterials"][0]["livematerial"];
 			shade["diffuseColor"] = "255,0,0,255";
 			shade["specularIntensity"] = "5";
@@ -102,7 +105,7 @@ public class EditorTests
 			Assert.True(JsonNode.DeepEquals(product, saved), saved.ToJsonString());
 
 			// A product without live materials goes to the page as it came.
-			material = ProductOnMarker("p1001");
+			Material material = ProductOnMarker("p1001");
 			EditorController.Instance.SetValuesToSliders(material);
 			AppHost.Click("UIRoot/Editor/ToggleSliders");
 			AppHost.Click("UIRoot/Editor/SaveChanges");
@@ -177,7 +180,7 @@ public class EditorTests
 
 	static JsonObject SavedJson()
 	{
-		object[] args = EngineHost.ExternalCalls.Single(c => c.Key == "ProductJsonChanged").Value;
+		object[] args = EngineHost.ExternalCalls.Last(c => c.Key == "ProductJsonChanged").Value;
 		return (JsonObject)JsonNode.Parse((string)args.Single());
 	}
 }
