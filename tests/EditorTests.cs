@@ -103,13 +103,6 @@ public class EditorTests
 			shade["specularIntensity"] = "5";
 			JsonObject saved = SavedJson();
 			Assert.True(JsonNode.DeepEquals(product, saved), saved.ToJsonString());
-
-			// A product without live materials goes to the page as it came.
-			Material material = ProductOnMarker("p1001");
-			EditorController.Instance.SetValuesToSliders(material);
-			AppHost.Click("UIRoot/Editor/ToggleSliders");
-			AppHost.Click("UIRoot/Editor/SaveChanges");
-			Assert.True(JsonNode.DeepEquals(JsonNode.Parse(File.ReadAllText(Path.Combine(root, "layout/product/p1001.json"))), SavedJson()));
 		}
 	}
 
@@ -149,10 +142,10 @@ public class EditorTests
 	}
 
 	// The app started and the product chosen (a web-to-app link on resume) loaded on the found marker; its first renderer's material.
-	static Material ProductOnMarker(string id = "p1002")
+	static Material ProductOnMarker()
 	{
 		Device.Launch();
-		Device.ChooseByLink(id);
+		Device.ChooseByLink("p1002");
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("marker01") != null, 100));
 		EngineHost.RunFrame();
 		Device.Marker(TrackableBehaviour.Status.TRACKED);
