@@ -1741,9 +1741,16 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 	        }
         }
         
-		if(currentVisualProduct == null)
+		// A product whose load did not finish starts again from an empty one.
+		if(currentVisualProduct == null || !currentVisualProduct.isInitiallyLoaded)
 		{
 			CurrentVisualProduct = new VisualProduct();
+		}
+		// With no product chosen, the marker's first product from the config's marker packs.
+		string markerName = baseGameObj.GetComponent<TrackableBehaviour>().TrackableName;
+		if(currentProduct == null && markerProducts.ContainsKey(markerName))
+		{
+			yield return StartCoroutine(DownloadProductData(markerProducts[markerName][0]));
 		}
 		// An already loaded product skips the download and is only rebuilt as a scene object
 		// below.

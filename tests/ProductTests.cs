@@ -86,6 +86,42 @@ public class ProductTests
 	}
 
 	[Fact]
+	public void WithNoProductChosenTheMarkerShowsTheFirstProductOfItsPack()
+	{
+		using (Device.Serve())
+		{
+			Device.FromStart("ScanButton", "SDARScene");
+			EngineHost.RunFrames(5);
+			Assert.True(FindMarker());
+			Assert.Equal("p1001", AppController.Instance.VisualProductObject.name);
+		}
+	}
+
+	[Fact]
+	public void ALoadCutShortAndTheNextProductStartClean()
+	{
+		using (Device.Serve())
+		{
+			ChooseProduct("p1001");
+			Device.Marker(TrackableBehaviour.Status.TRACKED);
+			EngineHost.RunFrames(4);
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
+			EngineHost.RunFrames(3);
+			Assert.True(FindMarker());
+			EngineHost.RunFrames(40);
+			Assert.Equal(new[] { 2, 2 }, new[] { 0, 1 }.Select(i => GameObject.Find("SwatchList_" + i + "/Swatches").transform.childCount));
+
+			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
+			PlayerPrefs.SetString("url", "viewer://open?jalrovexid=p1002");
+			EngineHost.PauseApplication(true);
+			EngineHost.PauseApplication(false);
+			Assert.True(EngineHost.RunUntil(() => AssetController.Instance.CurrentProduct["id"].Equals("p1002"), 100));
+			Assert.True(FindMarker());
+			Assert.Null(GameObject.Find("Container/OccluderObject").GetComponent<MeshFilter>().sharedMesh);
+		}
+	}
+
+	[Fact]
 	public void ProductComesFromTheCacheTheSecondTimeAndAMissingFileFailsAfterOneRetry()
 	{
 		using (Device.Serve())
