@@ -226,7 +226,7 @@ public class CacheController : Singleton<CacheController>
         {
             using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                fileStream.Read(array, 0, 10000000);
+                System.Array.Resize(ref array, fileStream.Read(array, 0, 10000000));
                 Singleton<AssetController>.Instance.LoadedBytes.Add(returnPath, array);
             }
         }

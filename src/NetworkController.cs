@@ -96,6 +96,12 @@ public class NetworkController : Singleton<NetworkController>
             }
         }
 
+        // Offline mode keeps the catalogue index cached (as Cache/index) while a connection is there.
+        if (Singleton<AppController>.Instance.UseOfflineMode && Singleton<AppController>.Instance.IsOnlineAvailable())
+        {
+            yield return StartCoroutine(DownloadJSON(Singleton<AppController>.Instance.ServerURL + layoutURL + "index.html"));
+        }
+
         string configAction = "ar";
 
         if (configDict != null)

@@ -21,7 +21,7 @@ public class CacheTests
 			data = Device.Launch();
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
 			Assert.True(JsonNode.DeepEquals(Device.ReadConfig(root), JsonNode.Parse(File.ReadAllText(Cache(data, "config")))));
-			Assert.Equal("config#", File.ReadAllText(Cache(data, "cacheList")));
+			Assert.Equal("config#index#", File.ReadAllText(Cache(data, "cacheList")));
 			Assert.Equal(1, PlayerPrefs.GetInt("UseOfflineMode"));
 			Assert.Equal(File.GetLastWriteTimeUtc(Path.Combine(root, Device.ConfigFolder, "config.json.gz")).ToString("R"),
 				PlayerPrefs.GetString("ConfigLastModified"));
@@ -31,6 +31,7 @@ public class CacheTests
 		Assert.DoesNotContain("Status: 200", EngineHost.Log);
 		Assert.True(AppController.Instance.UseOfflineMode);
 		Assert.Equal(CacheController.cachePath + "/index", Device.Page().url);
+		Assert.Equal(File.ReadAllText(Path.Combine(root, "layout", "index.html")), File.ReadAllText(Device.Page().url));
 	}
 
 	[Fact]
@@ -54,6 +55,7 @@ public class CacheTests
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
 			Assert.Contains("Added 'If-Modified-Since' to the request headers: " + modified, EngineHost.Log);
 			Assert.DoesNotContain("Status: 200", EngineHost.Log);
+			Assert.Equal(cached.ToJsonString(), File.ReadAllText(Path.Combine(data, "layout", "data", "appConfig.json")));
 
 			// "cacheClear" 1 wipes a listed cache too.
 			data = Device.Launch();

@@ -41,6 +41,12 @@ public class WebToAppTests
 			Assert.DoesNotContain(EngineHost.Log, l => l.Contains("AppOpenFromWeb2App"));
 			Assert.False(PlayerPrefs.HasKey("url"));
 
+			// A "key" link on resume while the catalogue is open opens it anew at that state.
+			Device.Page().SendPageMessage("webviewopened");
+			PlayerPrefs.SetString("url", "viewer://open?key=chairs");
+			EngineHost.PauseApplication(false);
+			Assert.True(EngineHost.RunUntil(() => Device.Page()?.url == "http://content.example/layout/index.html#chairs", 60));
+
 			// Read on resume only; "productid" is acted on instead of "jalrovexid" (no download) and AR opens.
 			PlayerPrefs.SetString("url", "viewer://open?productid=p1001&jalrovexid=p1002&via=qr");
 			EngineHost.PauseApplication(true);

@@ -1,6 +1,6 @@
 // Stand-in for MiniJSON (MiniJSON.Json) built on System.Text.Json. Deserialize gives
 // Dictionary<string, object>, List<object>, string, long, double, bool or null; it reads the first
-// JSON value only and ignores what follows (e.g. zero padding); malformed input gives null.
+// JSON value only and ignores what follows; malformed input gives null.
 using System;
 using System.Collections;
 using System.Collections.Generic;

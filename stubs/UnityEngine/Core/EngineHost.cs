@@ -1,8 +1,10 @@
 // Stand-in's own host API (not part of Unity): lets the start register how each scene is built and run frames.
 // Frame order (RunFrame): wait (up to 10 s) for the web requests made so far; Time advances by FrameStep; Start for
-// behaviours not started yet; Update; coroutines; scene loads asked for by Application.LoadLevelAsync (destroy the
-// roots not kept by DontDestroyOnLoad, build the scene, send OnLevelWasLoaded(level) to every live behaviour, old and
-// new, as Unity does); LateUpdate; WaitForEndOfFrame coroutines; objects given to Destroy are destroyed (OnDestroy).
+// behaviours not started yet; Update; coroutines; scene loads asked for by Application.LoadLevelAsync (objects given
+// to Destroy so far are destroyed (OnDestroy), as the frame's end comes before an asynchronous load completes in Unity;
+// destroy the roots not kept by DontDestroyOnLoad, build the scene, send OnLevelWasLoaded(level) to every live
+// behaviour, old and new, as Unity does); LateUpdate; WaitForEndOfFrame coroutines; objects given to Destroy are
+// destroyed (OnDestroy).
 // Log lines: Debug.Log as is, LogWarning "Warning: ...", LogError "Error: ...".
 using System;
 using System.Collections.Generic;
@@ -65,6 +67,7 @@ namespace UnityEngine
             MonoBehaviour.RunCoroutines();
             while (loads.Count > 0)
             {
+                DestroyPending();
                 KeyValuePair<string, AsyncOperation> load = loads[0];
                 loads.RemoveAt(0);
                 LoadScene(load.Key, false);
@@ -72,6 +75,11 @@ namespace UnityEngine
             }
             Send("LateUpdate");
             MonoBehaviour.RunEndOfFrame();
+            DestroyPending();
+        }
+
+        static void DestroyPending()
+        {
             while (toDestroy.Count > 0)
             {
                 Object o = toDestroy[0];
