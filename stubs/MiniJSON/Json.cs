@@ -1,6 +1,6 @@
 // Stand-in for MiniJSON (MiniJSON.Json) built on System.Text.Json. Deserialize gives
 // Dictionary<string, object>, List<object>, string, long, double, bool or null; it reads the first
-// JSON value only and ignores what follows (e.g. zero padding); malformed input gives null.
+// JSON value only and ignores what follows; malformed input gives null.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,7 @@ namespace MiniJSON
 				return null;
 			try
 			{
-				var reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(json.TrimEnd('\0')), new JsonReaderOptions { AllowMultipleValues = true });
+				var reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(json), new JsonReaderOptions { AllowMultipleValues = true });
 				using (var document = JsonDocument.ParseValue(ref reader))
 					return ToObject(document.RootElement);
 			}
