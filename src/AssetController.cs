@@ -1850,14 +1850,14 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 			}
 			
 			Singleton<AppController>.Instance.isProductDetailInfoVisible = !Singleton<AppController>.Instance.isProductDetailInfoVisible;
-			PlaceItem(currentVisualProduct.width, bounds, "width", "widthText", new Vector3(0,0,-10), new Vector3(90,180,0));
-			PlaceItem(currentVisualProduct.height, bounds, "height", "heightText", new Vector3(-10,0,0), new Vector3(0,180,90));
-			PlaceItem(currentVisualProduct.depth, bounds, "depth", "depthText", new Vector3(-10,0,0), new Vector3(90, 90, 0));
+			PlaceItem(currentVisualProduct.width, bounds, Vector3.right, "width", "widthText", new Vector3(0,0,-10), new Vector3(90,180,0));
+			PlaceItem(currentVisualProduct.height, bounds, Vector3.up, "height", "heightText", new Vector3(-10,0,0), new Vector3(0,180,90));
+			PlaceItem(currentVisualProduct.depth, bounds, Vector3.forward, "depth", "depthText", new Vector3(-10,0,0), new Vector3(90, 90, 0));
 		}
     }
 		
 	
-	private void PlaceItem(string visualProduct, Bounds bounds, string visualName, string textName, Vector3 position, Vector3 rotation)
+	private void PlaceItem(string visualProduct, Bounds bounds, Vector3 axis, string visualName, string textName, Vector3 position, Vector3 rotation)
 	{
 		// A dimension missing from the product JSON draws no line and no label.
 		if(!string.IsNullOrEmpty(visualProduct))
@@ -1865,7 +1865,7 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 			Vector3 center = bounds.center;
 			Vector3 extends = bounds.extents;
 			Vector3 pointA = new Vector3(center.x+extends.x, center.y-extends.y, center.z+extends.z);
-			Vector3 pointB = new Vector3(pointA.x, pointA.y, center.z-extends.z);
+			Vector3 pointB = pointA + Vector3.Scale(axis, center - pointA) * 2;
 			
 			GameObject rendererObject = new GameObject(visualName);
 			LineRenderer rend = rendererObject.AddComponent<LineRenderer>();

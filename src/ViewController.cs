@@ -465,6 +465,7 @@ public class ViewController : Singleton<ViewController>, IResetTransform, ISetFr
             }
             
             actionsCtrl.SetButtonVisibility(SDGUIAction.TakePhoto, true);
+            actionsCtrl.SetButtonVisibility(SDGUIAction.ToggleBrowse, true);
             // Reset is offered only after the product has been moved away from the marker.
             if (TouchInputController.Instance.desiredPosition != Vector3.zero)
             {
@@ -699,6 +700,11 @@ public class ViewController : Singleton<ViewController>, IResetTransform, ISetFr
                 actionsCtrl.ToggleLights();
                 AssetController.Instance.ToggleLights();
             }
+        }
+        //Show or hide the product's dimensions
+        else if (activatedAction == SDGUIAction.ToggleProductSheet)
+        {
+            AssetController.Instance.ToggleDimensionsOverlay();
         }
         else if (activatedAction == SDGUIAction.AddToCart)
         {

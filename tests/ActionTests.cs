@@ -90,16 +90,19 @@ public class ActionTests
 			Assert.Equal("OAK CHAIR", Text("UIRoot/StatusPanel/AR/HeaderText"));
 			Assert.False(Shown("UIRoot/ContentPanel/AR/InfoBG"));
 
-			// Nothing in the panels calls ToggleDimensionsOverlay; it is the AssetController's public call.
-			AssetController.Instance.ToggleDimensionsOverlay();
-			foreach (var (line, label) in new[] { ("width", "50 cm"), ("height", "90 cm"), ("depth", "55 cm") })
+			// Each line runs along its own axis from the same corner; its label sits at the midpoint plus its offset.
+			AppHost.Click(Product + "ToggleProductSheet");
+			Vector3 corner = new Vector3(25, 0, 27.5f);
+			foreach (var (line, label, end, offset) in new[] { ("width", "50 cm", new Vector3(-25, 0, 27.5f), new Vector3(0, 0, -10)),
+				("height", "90 cm", new Vector3(25, 90, 27.5f), new Vector3(-10, 0, 0)), ("depth", "55 cm", new Vector3(25, 0, -27.5f), new Vector3(-10, 0, 0)) })
 			{
 				LineRenderer l = GameObject.Find(line).GetComponent<LineRenderer>();
-				Assert.Equal(2, l.positionCount);
-				Assert.NotEqual(l.GetPosition(0), l.GetPosition(1));
-				Assert.Equal(label, GameObject.Find(line + "/" + line + "Text").GetComponent<TextMesh>().text);
+				Assert.Equal((2, corner, end), (l.positionCount, l.GetPosition(0), l.GetPosition(1)));
+				Transform text = GameObject.Find(line + "/" + line + "Text").transform;
+				Assert.Equal(label, text.GetComponent<TextMesh>().text);
+				Assert.Equal((corner + end) / 2 + offset, text.localPosition);
 			}
-			AssetController.Instance.ToggleDimensionsOverlay();
+			AppHost.Click(Product + "ToggleProductSheet");
 			Assert.False(Shown("width") || Shown("height") || Shown("depth"));
 		}
 	}
@@ -116,7 +119,7 @@ public class ActionTests
 			Assert.False(Shown("UIRoot/ContentPanel/AR/InfoBG"));
 			Assert.Equal("OAK CHAIR", Text("UIRoot/StatusPanel/AR/HeaderText"));
 
-			AssetController.Instance.ToggleDimensionsOverlay();
+			AppHost.Click(Product + "ToggleProductSheet");
 			Assert.True(Shown("width"));
 			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
 			EngineHost.RunFrame();
@@ -139,8 +142,6 @@ public class ActionTests
 			Assert.Equal(new[] { "http://shop.example/p1001", "http://shop.example/p1001-walnut" }, EtceteraAndroid.ShownWebViews);
 			Assert.Contains("Analytics event: AddToCart {AddToCartURL=http://shop.example/p1001-walnut}", EngineHost.Log);
 
-			// Nothing in the first commit shows the browse button: SetButtonVisibility is how the code offers it.
-			ViewController.Instance.actionsCtrl.SetButtonVisibility(SDGUIAction.ToggleBrowse, true);
 			AppHost.Click(Product + "ToggleBrowse");
 			UniWebView web = Device.Page();
 			Assert.Equal("http://content.example//Browse/", web.url);
@@ -162,7 +163,6 @@ public class ActionTests
 			Assert.Equal("Go to the product website", Text(Product + "AddToCart/Info/Label"));
 			AppHost.Click(Product + "AddToCart");
 			Assert.Equal("http://shop.example/products/p1002", EtceteraAndroid.ShownWebViews.Single());
-			ViewController.Instance.actionsCtrl.SetButtonVisibility(SDGUIAction.ToggleBrowse, true);
 			Assert.False(Shown(Product + "ToggleBrowse"));
 		}
 	}

@@ -250,9 +250,9 @@ public class ProductTests
 			ChooseProduct("p1001", 326);
 			Assert.True(FindMarker());
 			photo = Ui("ActionsPanel/AR/ActionButtons/Photo");
-			Assert.Equal(new Vector3(-77, -115 - 4 * 106 - 30, 0), photo.transform.localPosition);
-			Assert.Equal(400, GameObject.Find("ActionsPanel/AR/ActionButtons/Product").GetComponent<UISprite>().height);
-			Assert.Equal(new[] { 0f, -100f, -200f, -300f }, new[] { "TakePhoto", "ToggleLights", "AddToCart", "ToggleProductSheet" }
+			Assert.Equal(new Vector3(-77, -115 - 5 * 106 - 30, 0), photo.transform.localPosition);
+			Assert.Equal(500, GameObject.Find("ActionsPanel/AR/ActionButtons/Product").GetComponent<UISprite>().height);
+			Assert.Equal(new[] { 0f, -100f, -200f, -300f, -400f }, new[] { "TakePhoto", "ToggleLights", "AddToCart", "ToggleBrowse", "ToggleProductSheet" }
 				.Select(b => GameObject.Find("ActionsPanel/AR/ActionButtons/Product/" + b).transform.localPosition.y));
 		}
 	}
