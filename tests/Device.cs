@@ -99,10 +99,16 @@ public static class Device
 	public static void ChooseByLink(string id)
 	{
 		Assert.True(RunUntilScene("SDStartScene"));
-		PlayerPrefs.SetString("url", "viewer://open?jalrovexid=" + id);
+		ResumeWithLink("viewer://open?jalrovexid=" + id);
+		Assert.True(RunUntilScene("SDARScene"));
+	}
+
+	// The app paused and resumed with a web-to-app link waiting.
+	public static void ResumeWithLink(string url)
+	{
+		PlayerPrefs.SetString("url", url);
 		EngineHost.PauseApplication(true);
 		EngineHost.PauseApplication(false);
-		Assert.True(RunUntilScene("SDARScene"));
 	}
 
 	// The host reports a marker (marker01 of the local dataset unless named) found or lost.

@@ -112,9 +112,7 @@ public class ProductTests
 			Assert.Equal(new[] { 2, 2 }, new[] { 0, 1 }.Select(i => GameObject.Find("SwatchList_" + i + "/Swatches").transform.childCount));
 
 			Device.Marker(TrackableBehaviour.Status.NOT_FOUND);
-			PlayerPrefs.SetString("url", "viewer://open?jalrovexid=p1002");
-			EngineHost.PauseApplication(true);
-			EngineHost.PauseApplication(false);
+			Device.ResumeWithLink("viewer://open?jalrovexid=p1002");
 			Assert.True(EngineHost.RunUntil(() => AssetController.Instance.CurrentProduct["id"].Equals("p1002"), 100));
 			Assert.True(FindMarker());
 			Assert.Null(GameObject.Find("Container/OccluderObject").GetComponent<MeshFilter>().sharedMesh);
