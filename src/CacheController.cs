@@ -219,14 +219,12 @@ public class CacheController : Singleton<CacheController>
             Singleton<AssetController>.Instance.LoadedBytes.Remove(returnPath);
         }
 
-        // Reads at most 10,000,000 bytes.
-        byte[] array = new byte[10000000];
-
         if (File.Exists(filePath))
         {
             using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                System.Array.Resize(ref array, fileStream.Read(array, 0, 10000000));
+                byte[] array = new byte[fileStream.Length];
+                System.Array.Resize(ref array, fileStream.Read(array, 0, array.Length));
                 Singleton<AssetController>.Instance.LoadedBytes.Add(returnPath, array);
             }
         }

@@ -179,7 +179,8 @@ public class NetworkController : Singleton<NetworkController>
         var httpRequest = new HTTP.Request("GET", url);
 
         //Only use "Last-Modified" for config since is not versioned
-        if (url == configURL && PlayerPrefs.GetString("ConfigLastModified", string.Empty) != string.Empty)
+        // Sent only while the config is cached, since a 304 answer is loaded from that copy.
+        if (url == configURL && PlayerPrefs.GetString("ConfigLastModified", string.Empty) != string.Empty && Singleton<CacheController>.Instance.ProductIsCached(url))
         {
             httpRequest.headers.Add("If-Modified-Since", PlayerPrefs.GetString("ConfigLastModified"));
             Debug.Log("Added 'If-Modified-Since' to the request headers: " + PlayerPrefs.GetString("ConfigLastModified"));
@@ -224,6 +225,13 @@ public class NetworkController : Singleton<NetworkController>
         //Use cached Version
         else if (httpRequest.response.status == 304)
         {
+            // A copy wiped or evicted since the request was sent is downloaded again, now without
+            // If-Modified-Since.
+            if (!Singleton<CacheController>.Instance.ProductIsCached(url))
+            {
+                yield return StartCoroutine(DownloadJSON(url, forceOfflineIfNoConnection));
+                yield break;
+            }
             yield return StartCoroutine(LoadJsonFromCache(url));
         }
     }

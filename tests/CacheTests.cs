@@ -46,10 +46,12 @@ public class CacheTests
 			Assert.False(File.Exists(Cache(data, "stale")));
 			Assert.Equal("config#", File.ReadAllText(Cache(data, "cacheList")));
 
-			// A listed cache is kept; the kept Last-Modified goes back and the server's 304 is answered from the cached copy.
+			// A listed cache is kept; the kept Last-Modified goes back and the server's 304 is answered from the cached copy,
+			// read whole when over 10 MB.
 			string modified = PlayerPrefs.GetString("ConfigLastModified");
 			JsonObject cached = (JsonObject)JsonNode.Parse(File.ReadAllText(Cache(data, "config")));
 			cached["action"] = "menu";
+			cached["notes"] = new string('x', 10000000);
 			File.WriteAllText(Cache(data, "config"), cached.ToJsonString());
 			Relaunch.Start(data);
 			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
@@ -57,8 +59,8 @@ public class CacheTests
 			Assert.DoesNotContain("Status: 200", EngineHost.Log);
 			Assert.Equal(cached.ToJsonString(), File.ReadAllText(Path.Combine(data, "layout", "data", "appConfig.json")));
 
-			// "cacheClear" 1 wipes a listed cache too.
-			data = Device.Launch();
+			// "cacheClear" 1 wipes a listed cache too, the config with it: a 304 to the kept Last-Modified gets a full download.
+			Relaunch.Start(data);
 			PlayerPrefs.SetInt("cacheClear", 1);
 			File.WriteAllText(Cache(data, "stale"), "x");
 			File.WriteAllText(Cache(data, "cacheList"), "stale#");
