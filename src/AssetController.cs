@@ -225,8 +225,10 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 	///Toggles visibility of VisualProduct mesh
 	public void ToggleProductMeshVisiblity(bool isVisible)
 	{
-		// OnModelLost fires even when the mesh is made visible again.
-		OnModelLost();
+		if(!isVisible)
+		{
+			OnModelLost();
+		}
 		if(currentVisualProduct != null && !loadingProductData && currentVisualProduct.instancedRenderers != null)
 		{
 			foreach(MeshRenderer r in currentVisualProduct.instancedRenderers)
@@ -246,7 +248,7 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
     {
 		// Only products that finished initial loading are torn down, and their flags are reset so
 		// the next track downloads from cache again.
-		if(currentVisualProduct.isInitiallyLoaded)
+		if(currentVisualProduct != null && currentVisualProduct.isInitiallyLoaded)
 		{
 	        currentVisualProduct.isInitiallyLoaded = false;                     //10th of january - clear object from memory option   
 	        currentVisualProduct.isFullyLoaded = false;
@@ -511,8 +513,7 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 
 	private void GetScale()
 	{
-		// A missing ar.scale keeps the current base scale. When TryParse fails, finalScale becomes
-		// 0.
+		// A missing or unparseable ar.scale keeps the current base scale.
 		string customScale = Helper.GetFromContainer(currentProduct, "ar.scale", currentBaseScale.ToString());
 		float finalScale = currentBaseScale;
 
@@ -526,7 +527,10 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 		}
 		else
 		{
-			float.TryParse(customScale, out finalScale);
+			if(!float.TryParse(customScale, out finalScale))
+			{
+				finalScale = currentBaseScale;
+			}
 		}
 		
 		currentBaseScale = finalScale;
@@ -1078,9 +1082,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 		{
 	        if(currentVisualProduct.shadowPlane == null)
 			{
-				// With forceDownload the cache branch is taken even for a file that is not cached.
-				// The shadow texture below handles this the other way round.
-				if(Singleton<CacheController>.Instance.ProductIsCached(currentVisualProduct.shadowPlaneURL) || forceDownload) 	//check if already Cached. cache folder
+				// With forceDownload the file is downloaded again, as for the shadow texture below.
+				if(Singleton<CacheController>.Instance.ProductIsCached(currentVisualProduct.shadowPlaneURL) && !forceDownload) 	//check if already Cached. cache folder
 			    {
 					Singleton<CacheController>.Instance.LoadBytesFromDisk(currentVisualProduct.shadowPlaneURL);
 					// LoadBytesFromDisk fills loadedBytes asynchronously, keyed by URL. If the
@@ -1667,7 +1670,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 		// .URL then throws. Every swatch needs a matching diffuse texture entry.
 		string cachedTextureURL = currentVisualProduct.diffuseTextures.Find(x=>x.meshIndex == thisSwatch.meshIndex && x.textureIndex == thisSwatch.textureIndex).URL;
 
-		if(cachedTextureURL != string.Empty)
+		// Videos are saved outside the cache folder (see CacheController), so they are not waited for.
+		if(cachedTextureURL != string.Empty && currentVisualProduct.textureType[thisSwatch.meshIndex][thisSwatch.textureIndex] != "VIDEO")
 		{
 			// Holds the swatch loader until the texture download for this material has reached the
 			// cache, so picking the swatch never waits on the network.
@@ -1881,9 +1885,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 	        rendererObject.transform.parent = currentVisualProduct.instancedRenderers[0].transform.parent;
 	        rendererObject.transform.localPosition = Vector3.zero;
 			rend.sharedMaterial = GetMaterialFromResources("Lights");
-			// Setting the colour changes the shared Resources material, so every user of it turns
-			// white.
-			rend.sharedMaterial.color = Color.white;
+			// The colour is set on the line's own copy, so the shared Resources material stays as it is.
+			rend.material.color = Color.white;
 			rend.useWorldSpace = false;
 			rend.SetVertexCount(2);
 			rend.SetPosition(0, pointA);
@@ -1981,6 +1984,11 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
         
 		if(currentVisualProduct.instancedRenderers[meshIndex] != null)   //Null reference excep on the line below
 		{
+			// SetMeshShader replaces the material, so the textures the old one holds are kept to be
+			// destroyed below.
+			Material oldMaterial = currentVisualProduct.instancedRenderers[meshIndex].sharedMaterial;
+			Texture oldDiffuseTex = oldMaterial != null ? oldMaterial.GetTexture("_MainTex") : null;
+			Texture oldSpecTex = oldMaterial != null ? oldMaterial.GetTexture("_SpecTex") : null;
 			SetMeshShader(meshIndex, textureIndex, currentVisualProduct.instancedRenderers[meshIndex]);
 			
 			Material currentMaterial = currentVisualProduct.instancedRenderers[meshIndex].material;
@@ -1990,10 +1998,9 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 	
 	        //Videos load at runtime
 			string textureURL = string.Empty;
-			if(lightsOn)
+			// A material without a lit entry (live, video or single-URL) keeps its plain texture.
+			if(lightsOn && currentVisualProduct.diffuseLightsTextures.Exists(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex))
 			{
-				// Find returns null when no lit entry exists for this material, so the lights path
-				// expects a diffuseURL2 for every material that is switched.
 				textureURL = currentVisualProduct.diffuseLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
 				Debug.Log("Setting texture url to lights url: " + textureURL);
 			}
@@ -2003,7 +2010,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 				Debug.Log("Setting texture url to normal url: " + textureURL);
 			}
 			
-			if(textureURL != " " && textureURL != string.Empty)
+			// A video is not read as a texture: it is played from its URL below.
+			if(textureURL != " " && textureURL != string.Empty && textureType != "VIDEO")
 			{
 				Singleton<CacheController>.Instance.LoadBytesFromDisk(textureURL);
 				
@@ -2021,7 +2029,7 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
             if(textureType == "VIDEO")
 			{
 				Debug.Log("textureURL: " + textureURL);
-				Debug.Log("path:" + Application.temporaryCachePath + CacheController.URLToName(textureURL, true));
+				Debug.Log("path:" + Application.temporaryCachePath + "/" + CacheController.URLToName(textureURL, true));
 				EtceteraAndroid.playMovie(textureURL, 0, false, EtceteraAndroid.ScalingMode.AspectFit, true); // last param *must* be true on iOS or it won't play
 			}
 			
@@ -2041,9 +2049,9 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
             {
 				// The old diffuse texture is destroyed before it is replaced, to stop textures
 				// piling up on each material switch.
-				if(currentMaterial.GetTexture("_MainTex") != null)
+				if(oldDiffuseTex != null)
 				{
-					DestroyImmediate(currentMaterial.GetTexture("_MainTex"));
+					DestroyImmediate(oldDiffuseTex);
 				}
 				if(diffuseTex != null)
 				{
@@ -2054,13 +2062,14 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
             {
 				Texture2D specTex = null;
 				
-				if(lightsOn)
+				if(lightsOn && currentVisualProduct.specularLightsTextures.Exists(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex))
 				{
 					textureURL = currentVisualProduct.specularLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
 				}
 				else
 				{
-					textureURL = currentVisualProduct.specularTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+					// Empty for a live material without a specular map.
+					textureURL = GetTextureURLByResolution(currentVisualProduct.specularTextures, meshIndex, textureIndex, 1);
 				}
 				
 				if(textureURL != string.Empty && textureURL != " ")
@@ -2078,9 +2087,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 				
 				Texture2D normalTex = null;
 
-				// Find returns null for live materials without a normalMapURL entry, and reading
-				// .URL then throws.
-				textureURL = currentVisualProduct.normalTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+				// Empty for a live material without a normal map.
+				textureURL = GetTextureURLByResolution(currentVisualProduct.normalTextures, meshIndex, textureIndex, 1);
 				if(textureURL != string.Empty && textureURL != " ")
 				{
 					Singleton<CacheController>.Instance.LoadBytesFromDisk(textureURL);
@@ -2095,8 +2103,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 				}
 				
 				// Clear old bitmaps
-				Destroy (currentMaterial.GetTexture("_MainTex"));
-				Destroy (currentMaterial.GetTexture("_SpecTex"));
+				Destroy (oldDiffuseTex);
+				Destroy (oldSpecTex);
 				
 				if(diffuseTex != null)
 				{
@@ -2246,9 +2254,6 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 
 			currentMesh.transform.parent = container.transform;
 			BoxCollider b = currentMesh.AddComponent<BoxCollider>();
-
-           // Fires once per mesh inside the loop, not once per model.
-           OnModelReady(visualProductContainer);
 		}
 		
 		if(currentVisualProduct.hasOcclusion)
@@ -2333,6 +2338,9 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 		analyticsParams.Add("ProductName", productName);
         analyticsParams.Add("LoadingTimeInSeconds", (Mathf.RoundToInt(loadingTime)).ToString());
         analytics.LogAnalyticsEvent("ProductLoadedInARView", analyticsParams);
+
+        // Fires once per model, when it is set up completely.
+        OnModelReady(visualProductContainer);
 	}
 	
     /// <summary>
@@ -2442,8 +2450,8 @@ public class AssetController : Singleton<AssetController>, ICreateModel, ISetFro
 			CurrentTrackTarget = null;
         }
         
-        // Runs even when no target was tracked. It reads currentVisualProduct without a null
-        // check, so a product object must already exist.
+        // Runs even when no target was tracked, or before a product object exists (a trial
+        // marker lost while waiting for its ID).
         ClearVisualProductFromMemory();
 
         Singleton<ViewController>.Instance.StatusLabelHideProductName();

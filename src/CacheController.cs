@@ -129,7 +129,7 @@ public class CacheController : Singleton<CacheController>
         // Files written here are left out of cacheList, so size checks never evict them.
         if (saveToStreamingAssets)
         {
-            path = Application.temporaryCachePath + CacheController.URLToName(productURL, keepFileExtension);
+            path = Application.temporaryCachePath + "/" + CacheController.URLToName(productURL, keepFileExtension);
         }
 
         using (FileStream fileStream = File.Create(path))

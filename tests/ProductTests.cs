@@ -1,6 +1,7 @@
 // Jobs 5, 6, 7, 18, 19: the product on a marker, colour swatches and materials, lights, loading indicators, panel layout.
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,8 @@ public class ProductTests
 	static Color32 Pixel(Texture t) => ((Texture2D)t).GetPixels32()[0];
 
 	static void Click(string swatch) => AppHost.Click("SwatchList_" + swatch[0] + "/Swatches/" + swatch + "Swatch/Button");
+
+	const string Lights = "UIRoot/ActionsPanel/AR/ActionButtons/Product/ToggleLights";
 
 	[Fact]
 	public void FoundMarkerBuildsTheProductOnItAndALostOneClearsIt()
@@ -133,8 +136,10 @@ public class ProductTests
 		Assert.True(FindMarker());
 		Assert.Equal(new Color32(220, 215, 200, 255), Pixel(Mat(1).GetTexture("_MainTex")));
 
+		// Missing on the server: a mesh and the shadow mesh, which the retry downloads again too.
 		string root = Device.CopyContent();
 		File.Delete(Path.Combine(root, "layout/product/p1001/p1001_seat.bin"));
+		File.Delete(Path.Combine(root, "layout/product/p1001/p1001_shadowmesh.bin"));
 		using (Device.Serve(root))
 		{
 			ChooseProduct("p1001");
@@ -164,9 +169,11 @@ public class ProductTests
 			Assert.Null(GameObject.Find("SwatchList_0/Swatches/0_0Swatch/Loader"));
 			Assert.NotNull(GameObject.Find("SwatchList_0/Swatches/0_0Swatch/Selected"));
 
+			Texture oak = Mat(0).GetTexture("_MainTex");
 			Click("0_1");
 			EngineHost.RunFrames(3);
 			Assert.Equal(new Color32(110, 70, 40, 255), Pixel(Mat(0).GetTexture("_MainTex")));
+			Assert.True(oak == null);
 			Assert.Equal("http://shop.example/p1001-walnut", AssetController.Instance.BuyNowURL);
 			Click("1_1");
 			EngineHost.RunFrames(3);
@@ -208,6 +215,50 @@ public class ProductTests
 		}
 	}
 
+	// A live material without specular or normal map and any material without a lit texture keep their plain texture.
+	[Fact]
+	public void LiveMaterialWithoutMapsIsSetAndKeepsItsTextureWithLightsOn()
+	{
+		string root = Device.CopyContent();
+		string file = Path.Combine(root, "layout/product/p1001.json");
+		JsonNode product = JsonNode.Parse(File.ReadAllText(file));
+		JsonNode linen = product["ar"]["models"][1]["productMaterials"][0];
+		linen["mode"] = "livematerial";
+		linen["livematerial"] = new JsonObject { ["diffuseMapURL"] = linen["diffuseURL"].GetValue<string>() };
+		File.WriteAllText(file, product.ToJsonString());
+		using (Device.Serve(root))
+		{
+			ChooseProduct("p1001");
+			Assert.True(FindMarker());
+			Assert.StartsWith("JalrovexMarmo", Mat(1).name);
+			Assert.Equal(new Color32(220, 215, 200, 255), Pixel(Mat(1).GetTexture("_MainTex")));
+			AppHost.Click(Lights);
+			EngineHost.RunFrames(10);
+			Assert.Equal(new Color32(230, 190, 140, 255), Pixel(Mat(0).GetTexture("_MainTex")));
+			Assert.Equal(new Color32(220, 215, 200, 255), Pixel(Mat(1).GetTexture("_MainTex")));
+		}
+	}
+
+	// A video material: its file kept in the temporary cache folder, its swatch loaded, the video played.
+	[Fact]
+	public void VideoMaterialIsKeptApartAndPlayed()
+	{
+		string root = Device.CopyContent();
+		string file = Path.Combine(root, "layout/product/p1001.json");
+		File.WriteAllBytes(Path.Combine(root, "layout/product/clip.mp4"), new byte[] { 1, 2, 3 });
+		JsonNode product = JsonNode.Parse(File.ReadAllText(file));
+		product["ar"]["models"][0]["productMaterials"][0] = JsonNode.Parse(
+			"{\"mode\":\"video\",\"video\":{\"videoURL\":\"layout/product/clip.mp4\"},\"swatchURL2x\":\"layout/product/p1001/p1001_oak_sw.png\"}");
+		File.WriteAllText(file, product.ToJsonString());
+		using (Device.Serve(root))
+		{
+			ChooseProduct("p1001");
+			Assert.True(FindMarker());
+			Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
+			Assert.Contains("EtceteraAndroid.playMovie: http://content.example/layout/product/clip.mp4", EngineHost.Log);
+		}
+	}
+
 	[Fact]
 	public void ToggleLightsSwitchesTheLitTexturesAndShadowAndBack()
 	{
@@ -215,12 +266,11 @@ public class ProductTests
 		{
 			ChooseProduct("p1001");
 			Assert.True(FindMarker());
-			string button = "UIRoot/ActionsPanel/AR/ActionButtons/Product/ToggleLights";
 			foreach (bool on in new[] { true, false })
 			{
-				AppHost.Click(button);
+				AppHost.Click(Lights);
 				EngineHost.RunFrames(10);
-				Assert.Equal(on ? "lightsOn" : "lightsOff", GameObject.Find(button).GetComponent<UISprite>().spriteName);
+				Assert.Equal(on ? "lightsOn" : "lightsOff", GameObject.Find(Lights).GetComponent<UISprite>().spriteName);
 				Assert.Equal(on ? new Color32(230, 190, 140, 255) : new Color32(190, 150, 100, 255), Pixel(Mat(0).GetTexture("_MainTex")));
 				Assert.Equal(on ? new Color32(255, 255, 240, 255) : new Color32(220, 215, 200, 255), Pixel(Mat(1).GetTexture("_MainTex")));
 				Material shadow = GameObject.Find("Container/Shadow").renderer.sharedMaterial;

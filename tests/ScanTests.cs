@@ -169,6 +169,7 @@ public class ScanTests
 			Assert.Equal(Trial, AppController.Instance.CurrentTrackTarget.name);
 			AppHost.Click(AR + "TrialID/Cancel");
 			EngineHost.RunFrames(2);
+			Assert.DoesNotContain(EngineHost.Log, l => l.StartsWith("Error:"));
 			Assert.Null(GameObject.Find(AR + "TrialID"));
 			Assert.False(TouchScreenKeyboard.visible);
 			Assert.Null(AppController.Instance.CurrentTrackTarget);
