@@ -112,12 +112,12 @@ public class AppController : Singleton<AppController>,  ISetFromConfig
 		{
 			Debug.Log("Param: " + parameter);
 			// Pairs without '=' or with more than one '=' are skipped. A key that appears twice
-			// makes Add throw and stops the rest of the method.
+			// keeps its last value.
 			if (parameter.Contains("=") && parameter.Split('=').Length == 2)
 			{
 				string key = parameter.Split('=')[0];
 				string value = parameter.Split('=')[1];
-				webParams.Add(key, value);
+				webParams[key] = value;
 			}
 		}
 		
@@ -247,9 +247,9 @@ public class AppController : Singleton<AppController>,  ISetFromConfig
 		{
 			arCamera = GameObject.Find("ARCamera");
 
-			// Cloud recognition is created whenever it is enabled or the app is not in scan mode;
-			// the cloud object is destroyed only when both are false.
-			if (useCloudReco || !scanMode) 
+			// Cloud recognition is created only in scan mode with it enabled; otherwise the cloud
+			// object is destroyed.
+			if (useCloudReco && scanMode) 
 			{
 				Instantiate(cloudRecoPrefab);
 			} 

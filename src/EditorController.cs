@@ -15,6 +15,7 @@ public class EditorController : MonoBehaviour
     private UISlider sliderDiffuseColorLightness;
     private float origSliderDiffuseColorLightness;
     private UISlider sliderDiffuseColorSaturation;
+    private float origSliderDiffuseColorSaturation;
 
     private UISlider sliderFresnelStrength;
     private float origSliderFresnelStrength;
@@ -30,6 +31,7 @@ public class EditorController : MonoBehaviour
     private UISlider sliderSpecColorLightness;
     private float origSliderSpecColorLightness;
     private UISlider sliderSpecColorSaturation;
+    private float origSliderSpecColorSaturation;
 
     private UISprite sliderSpecColorSaturationSprite;
 
@@ -232,9 +234,11 @@ public class EditorController : MonoBehaviour
         SetColorSlider(sliderDiffuseColor, sliderDiffuseColorLightness, sliderDiffuseColorSaturation, diffuseColor);
         origSliderDiffuseColor = sliderDiffuseColor.value;
         origSliderDiffuseColorLightness = sliderDiffuseColorLightness.value;
+        origSliderDiffuseColorSaturation = sliderDiffuseColorSaturation.value;
         SetColorSlider(sliderSpecColor, sliderSpecColorLightness, sliderSpecColorSaturation, specularColor);
         origSliderSpecColor = sliderSpecColor.value;
         origSliderSpecColorLightness = sliderSpecColorLightness.value;
+        origSliderSpecColorSaturation = sliderSpecColorSaturation.value;
 
         UpdateSaturationSliderColor();
 
@@ -245,9 +249,10 @@ public class EditorController : MonoBehaviour
 
     /// <summary>
     /// Inverse of GetColor. Lightness is the largest channel, and the saturation slider is the
-    /// smallest channel over the largest. The hue comes from the colour with its smallest channel
-    /// set to 0 and its largest set to 1. For example, (0.8, 0.4, 0.4) gives lightness 0.8,
-    /// saturation 0.5, and hue (1, 0, 0), which maps to 0.
+    /// smallest channel over the largest (1 for black, a grey). The hue comes from the colour with
+    /// its smallest channel set to 0, its largest set to 1 and a middle one scaled between them.
+    /// For example, (0.8, 0.4, 0.4) gives lightness 0.8, saturation 0.5, and hue (1, 0, 0), which
+    /// maps to 0.
     /// </summary>
     private void SetColorSlider(UISlider colorSlider, UISlider colorLightSlider, UISlider colorSaturationSlider, Color sourceColor)
     {
@@ -271,7 +276,7 @@ public class EditorController : MonoBehaviour
         if (sourceColor.b < saturation)
             saturation = sourceColor.b;
 
-        colorSaturationSlider.value = saturation / lightness;
+        colorSaturationSlider.value = lightness > 0 ? saturation / lightness : 1;
 
         Color colorWithLightnessRemoved = sourceColor;
         // The smallest channel is zeroed before the largest is set to 1. For a grey, every channel
@@ -289,6 +294,14 @@ public class EditorController : MonoBehaviour
             colorWithLightnessRemoved.g = 1;
         if (colorWithLightnessRemoved.b == lightness)
             colorWithLightnessRemoved.b = 1;
+
+        // A middle channel, strictly between the smallest and largest, is scaled the same way.
+        if (colorWithLightnessRemoved.r > 0 && colorWithLightnessRemoved.r < 1)
+            colorWithLightnessRemoved.r = (sourceColor.r - saturation) / (lightness - saturation);
+        if (colorWithLightnessRemoved.g > 0 && colorWithLightnessRemoved.g < 1)
+            colorWithLightnessRemoved.g = (sourceColor.g - saturation) / (lightness - saturation);
+        if (colorWithLightnessRemoved.b > 0 && colorWithLightnessRemoved.b < 1)
+            colorWithLightnessRemoved.b = (sourceColor.b - saturation) / (lightness - saturation);
 
         float value = 0;
         float red = colorWithLightnessRemoved.r;
@@ -438,9 +451,11 @@ public class EditorController : MonoBehaviour
     {
         if (origSliderDiffuseColor != sliderDiffuseColor.value
             || origSliderDiffuseColorLightness != sliderDiffuseColorLightness.value
+            || origSliderDiffuseColorSaturation != sliderDiffuseColorSaturation.value
             || origSliderFresnelStrength != sliderFresnelStrength.value
             || origSliderSpecColor != sliderSpecColor.value
             || origSliderSpecColorLightness != sliderSpecColorLightness.value
+            || origSliderSpecColorSaturation != sliderSpecColorSaturation.value
             || origSliderSpecIntensity != sliderSpecIntensity.value
             || origSliderSpecSharpness != sliderSpecSharpness.value)
         {

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -216,6 +217,11 @@ public class SDGUIActionsPanelController : SDGUIPanelController
 		{
 			if (colorSwatches.ContainsKey(swatchList.Key))
 			{
+				// Each swatch's own material copy goes with it.
+				foreach (GameObject swatch in colorSwatches[swatchList.Key])
+				{
+					Destroy(swatch.transform.Find("Button").GetComponent<UITexture>().material);
+				}
 				colorSwatches[swatchList.Key].Clear();
 				colorSwatches[swatchList.Key].TrimExcess();
 			}
@@ -385,9 +391,8 @@ public class SDGUIActionsPanelController : SDGUIPanelController
 					//swatch name separator
 					if (i == colorSwatches[meshIndex].Count - 1)
 					{
-						// Compares the key with the list count, so the last separator is hidden
-						// only when keys run 0 to Count-1.
-						if (meshIndex == objectSwatchLists.Count - 1)
+						// The list with the highest key is laid out last; its separator is hidden.
+						if (meshIndex == objectSwatchLists.Keys.Max())
 						{
 							swatchList.Value.transform.Find("Separator").GetComponent<UITexture>().alpha = 0.0f;
 						}
@@ -428,9 +433,9 @@ public class SDGUIActionsPanelController : SDGUIPanelController
 			{
 				if (colorSwatch.name == targetSwatch.meshIndex + "_" + targetSwatch.textureIndex + "Swatch")
 				{
-					// Find returns null once HideColorSwatchLoader has destroyed "Loader", which
-					// makes GetComponent fail.
-					if (colorSwatch.transform.Find("Loader/Loader").GetComponent<SwatchLoader>() != null)
+					// Find returns null once HideColorSwatchLoader has destroyed "Loader"; the update
+					// is then skipped.
+					if (colorSwatch.transform.Find("Loader/Loader") != null && colorSwatch.transform.Find("Loader/Loader").GetComponent<SwatchLoader>() != null)
 					{
 						colorSwatch.transform.Find("Loader/Loader").GetComponent<SwatchLoader>().SetProgress(progress);
 					}

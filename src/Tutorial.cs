@@ -148,7 +148,10 @@ public class Tutorial : StateMachine, ISetFromConfig
         // Find returns null without a child named Container, and Update then falls back to Idle.
         currentModel = wrapper.transform.Find("Container");
 
-        originalRotation = currentModel.localRotation;
+        if(currentModel != null)
+        {
+            originalRotation = currentModel.localRotation;
+        }
     }
 
     private void UpdateRotateModel()

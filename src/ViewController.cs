@@ -883,7 +883,6 @@ public class ViewController : Singleton<ViewController>, IResetTransform, ISetFr
     public void SetFromConfig(IDictionary<string, object> config)
     {
         startLoadingUIText = Helper.GetFromContainer(config, "startLoadingLabels.loadingUI", " ");
-        SetLoadingTitle(startLoadingUIText);
 
         startLaunchingAppText = Helper.GetFromContainer(config, "startLoadingLabels.launchingApp", " ");
         transitionLoadingText = Helper.GetFromContainer(config, "startLoadingLabels.transitionLoading", " ");
@@ -892,6 +891,7 @@ public class ViewController : Singleton<ViewController>, IResetTransform, ISetFr
         // bool.Parse accepts only "true" or "false" in any case; any other value throws and leaves
         // the later settings unread.
         useDownloadingLabels = bool.Parse(valueString);
+        SetLoadingTitle(startLoadingUIText);
 
         valueString = Helper.GetFromContainer(config, "features.useProductSheet", "false");
         useProductSheet = bool.Parse(valueString);

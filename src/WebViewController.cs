@@ -99,8 +99,7 @@ public class WebViewController : Singleton<WebViewController>, IWebViewControl
 
 			//load the webview				
 			webView.Load ();
-			// Stays Opening until the page sends "webviewopened"; CloseWebView has no effect
-			// before then.
+			// Stays Opening until the page sends "webviewopened"; CloseWebView closes it either way.
 			currentWebViewState = WebViewState.Opening;
 			webView.Show ();
 		}
@@ -114,8 +113,8 @@ public class WebViewController : Singleton<WebViewController>, IWebViewControl
 	
 	public void CloseWebView()
 	{
-		// Only an open view is closed; a "close" message from the page bypasses this check.
-		if (currentWebViewState == WebViewState.Open) {
+		// An opening or open view is closed, also a page that never sent "webviewopened".
+		if (currentWebViewState != WebViewState.Closed) {
 			OnClosingWebView ();
 		}
 	}

@@ -58,6 +58,22 @@ public class CatalogueTests
 		}
 	}
 
+	// A page that never says it is open is still closed on leaving, and the catalogue opens again.
+	[Fact]
+	public void APageThatNeverOpensClosesOnLeavingAndOpensAgain()
+	{
+		using (Device.Serve())
+		{
+			Device.FromStart("CatalogueButton", "SDDiscoverScene");
+			AppHost.Click("UIRoot/ContentPanel/Discover/StartButton");
+			Assert.True(Device.RunUntilScene("SDStartScene"));
+			Assert.Null(Device.Page());
+			AppHost.Click(CatalogueButton);
+			Assert.True(Device.RunUntilScene("SDDiscoverScene"));
+			Assert.True(Device.Page().IsShown);
+		}
+	}
+
 	[Fact]
 	public void BridgeAnswersReachTheDeviceAndSaveFileStaysInItsFolder()
 	{

@@ -23,7 +23,7 @@ public class EditorTests
 			Assert.Equal(0.5f, Slider("SpecSharpness"), 4);
 			Assert.Equal(200 / 255f, Slider("DiffuseLightness"), 4);
 			Assert.Equal(160 / 200f, Slider("DiffuseSaturation"), 4);
-			Assert.Equal(Mathf.Lerp(1, 0.85f, 180 / 255f), Slider("DiffuseColor"), 4);
+			Assert.Equal(Mathf.Lerp(1, 0.85f, 0.5f), Slider("DiffuseColor"), 4);
 			Assert.Equal(new[] { 0f, 1f, 1f }, new[] { Slider("SpecColor"), Slider("SpecLightness"), Slider("SpecSaturation") });
 
 			// Unmoved sliders leave the material as loaded (the hue round trip is not exact).
@@ -120,12 +120,22 @@ public class EditorTests
 			Assert.Equal(new[] { 0f, 0.8f, 0.5f, 0f, 0.5f, 1f }, Sliders());
 			Assert.Equal(new Color(1, 0, 0, 1), saturationSprite.color);
 
-			// Hue stops per largest channel: blue towards green, green towards red.
+			// Black loads as lightness 0 and saturation 1; a saturation slider moved alone rewrites the material.
+			material.SetColor("_SpecColor", Color.black);
+			EditorController.Instance.SetValuesToSliders(material);
+			Assert.Equal((0f, 1f), (Slider("SpecLightness"), Slider("SpecSaturation")));
+			SetSlider("DiffuseSaturation", 0);
+			EngineHost.RunFrame();
+			Assert.Equal(new Color(0.8f, 0, 0, 1), material.GetColor("_Color"), new ColorEq());
+			Assert.Equal(Color.black, material.GetColor("_SpecColor"));
+
+			// Hue stops per largest channel (blue towards green, green towards red), the middle channel scaled
+			// between the smallest and the largest.
 			material.SetColor("_Color", new Color(0.2f, 0.4f, 1f));
 			material.SetColor("_SpecColor", new Color(0.6f, 0.9f, 0.3f));
 			EditorController.Instance.SetValuesToSliders(material);
 			float[] sliders = Sliders();
-			Assert.Equal(new[] { Mathf.Lerp(0.34f, 0.5f, 0.4f), 1f, 0.2f, Mathf.Lerp(0.68f, 0.85f, 0.6f), 0.9f, 0.3f / 0.9f }, sliders, new FloatEq());
+			Assert.Equal(new[] { Mathf.Lerp(0.34f, 0.5f, 0.25f), 1f, 0.2f, Mathf.Lerp(0.68f, 0.85f, 0.5f), 0.9f, 0.3f / 0.9f }, sliders, new FloatEq());
 			Assert.Equal(new Color((sliders[3] - 4 / 6f) * 6, 1, 0, 1), saturationSprite.color, new ColorEq());
 
 			// Back: six equal hue parts, lightness scales, saturation blends towards the lightness grey.

@@ -162,6 +162,8 @@ public class ProductTests
 			Assert.Equal((1f, 150f), (separator.alpha, separator.transform.localPosition.x));
 			Assert.Equal(0, GameObject.Find("SwatchList_1/Separator").GetComponent<UITexture>().alpha);
 			Assert.Null(GameObject.Find("SwatchList_0/Swatches/0_0Swatch/Loader"));
+			// A progress report arriving after the loader is gone is dropped.
+			ViewController.Instance.actionsCtrl.SetColorSwatchLoadProgress(AppController.Instance.CurrentVisualProduct.swatches[0], 1);
 			Assert.NotNull(GameObject.Find("SwatchList_0/Swatches/0_0Swatch/Selected"));
 
 			Click("0_1");

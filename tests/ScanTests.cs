@@ -68,8 +68,8 @@ public class ScanTests
 		}
 	}
 
-	// Scan mode (the catalogue's jalrovexScan): the cloud object comes, the user-defined target objects and the
-	// camera button go; the local markers are used only offline, and a product lost re-enables cloud recognition.
+	// Scan mode (the catalogue's jalrovexScan): the cloud object comes (not before), the user-defined target objects
+	// and the camera button go; the local markers are used only offline, and a product lost re-enables cloud recognition.
 	[Fact]
 	public void ScanModeUsesCloudRecognitionAndReenablesItWhenTheProductIsLost()
 	{
@@ -77,6 +77,7 @@ public class ScanTests
 		IDisposable server = Device.Serve(root);
 		ToAR(Config(root, "offline", f => f["useOfflineMode"] = true));
 		Assert.NotNull(GameObject.Find("UserDefinedTargetController"));
+		Assert.Null(GameObject.Find("CloudRecognition(Clone)"));
 		Assert.Equal("nav_arrow", GameObject.Find(Status).GetComponent<UISprite>().spriteName);
 		AppHost.Click(Status);
 		Assert.True(Device.RunUntilScene("SDDiscoverScene"));
