@@ -247,9 +247,9 @@ public class AppController : Singleton<AppController>,  ISetFromConfig
 		{
 			arCamera = GameObject.Find("ARCamera");
 
-			// Cloud recognition is created only in scan mode with it enabled; otherwise the cloud
+			// Cloud recognition is created when it is enabled or in scan mode; otherwise the cloud
 			// object is destroyed.
-			if (useCloudReco && scanMode) 
+			if (useCloudReco || scanMode) 
 			{
 				Instantiate(cloudRecoPrefab);
 			} 
